@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Valve.VR
+{
+	/// <summary>
+	/// Adds no members, and no action in SteamVR_Actions uses this type.
+	/// </summary>
+	public class SteamVR_Action_Vector3 : SteamVR_Action
+	{
+	}
+}
