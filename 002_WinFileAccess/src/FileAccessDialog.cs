@@ -45,7 +45,7 @@ namespace WinFileAccess
                 char[] fileName = o.FileName.ToArray();
                 // OpenExisting throws if no mapping with this name exists, so the launching
                 // process must create it before starting this helper.
-                MemoryMappedFile mmf = MemoryMappedFile.OpenExisting(SharedMemoryName);
+                MemoryMappedFile mmf = OpenSharedMemory();
                 var view = mmf.CreateViewAccessor();
                 // The path is written as UTF-16 chars from offset 0 with no length or terminator.
                 // For example, "C:\a.jpg" fills the first 16 bytes, and anything after them is
@@ -65,11 +65,24 @@ namespace WinFileAccess
             if (s.ShowDialog() == DialogResult.OK)
             {
                 char[] fileName = s.FileName.ToArray();
-                MemoryMappedFile mmf = MemoryMappedFile.OpenExisting(SharedMemoryName);
+                MemoryMappedFile mmf = OpenSharedMemory();
                 var view = mmf.CreateViewAccessor();
                 view.WriteArray(0L, fileName, 0, fileName.Length);
                 Close();
             }
+        }
+
+        /// <summary>
+        /// Under Mono a named mapping is visible only inside the process that created it, so where
+        /// the platform is not Windows the mapping of that name is the file /dev/shm/&lt;name&gt;.
+        /// </summary>
+        private MemoryMappedFile OpenSharedMemory()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return MemoryMappedFile.OpenExisting(SharedMemoryName);
+            }
+            return MemoryMappedFile.CreateFromFile("/dev/shm/" + SharedMemoryName, System.IO.FileMode.Open);
         }
 
         protected override void Dispose(bool disposing)
