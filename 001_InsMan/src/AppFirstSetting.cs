@@ -646,7 +646,11 @@ namespace InsMan
         /// <summary>
         /// オフライン
         /// </summary>
-        Offline
+        Offline,
+        /// <summary>
+        /// SHN向けのネットワーク
+        /// </summary>
+        Shininet
     }
 
     /// <summary>

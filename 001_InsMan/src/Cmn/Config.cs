@@ -666,7 +666,7 @@ namespace InsMan.Cmn
 
         public static bool IsTrialShape(WebLiProductShape webLiShape)
         {
-            if(webLiShape == WebLiProductShape.AsTrial || webLiShape == WebLiProductShape.NenpinaviTrial)
+            if(webLiShape == WebLiProductShape.IXNERENAs体験版 || webLiShape == WebLiProductShape.建もの燃費ナビ体験版)
                 return true;
 
             return false;

@@ -13,7 +13,7 @@ namespace InsMan.Cmn
 		public static void ExtractResourceToFile(string resourceName, string filename)
 		{
 			// An existing file is never overwritten, so a stale copy stays until it is deleted.
-			if (!File.Exists(filename))
+			if (!System.IO.File.Exists(filename))
 			{
 				using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
 				using (FileStream fs = new FileStream(filename, System.IO.FileMode.Create))

@@ -253,7 +253,7 @@ namespace InsMan.Cmn
             
             foreach (ProductShape shape in Enum.GetValues(typeof(ProductShape)))
             {
-                if (shape == ProductShape.None || shape == ProductShape.CpuInfo)
+                if (shape == ProductShape.Non || shape == ProductShape.CpuInfo)
                 {
                     continue;
                 }

@@ -186,7 +186,7 @@ namespace InsMan.InsPage
                 if ( Mode == InstallMode.New)
                 {
                     // 既にあるディレクトリに新規インストールする場合は、インストールしてよいか聞く
-                    var result = MessageBox.Show($"インストール先「{this.textBoxSavePath_AsSV.Text}」が既に存在しています。インストールを実行してもよろしいですか？", Install.MakeTitleText(), MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                    var result = System.Windows.MessageBox.Show($"インストール先「{this.textBoxSavePath_AsSV.Text}」が既に存在しています。インストールを実行してもよろしいですか？", Install.MakeTitleText(), MessageBoxButton.YesNo, MessageBoxImage.Warning);
                     return result == MessageBoxResult.Yes;
                 }
             }
@@ -275,11 +275,9 @@ namespace InsMan.InsPage
             // デバック以外
             if (!Config.DebugMode)
             {
-                // アンインストールデータはてインストールは解凍データのスペースチェック不要
-                bool exceptUnzip = this.Mode != InstallMode.Repair;
-
+                // 修復なら解凍データのスペースチェックは不要（モードを渡せばGetNeedFileSizeが外す）
                 // スペースチェック
-                var spaceErrs = Install.CheckInstallFreeSpaceTaskAsync(products, this.Mode, null, exceptUnzip);
+                var spaceErrs = Install.CheckInstallFreeSpaceTaskAsync(products, this.Mode);
                 // An empty result means there is enough space everywhere; any text stops the
                 // install and is shown to the user.
                 if (0 < spaceErrs.Length)

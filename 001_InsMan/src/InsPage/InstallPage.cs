@@ -1416,7 +1416,7 @@ namespace InsMan.InsPage
 
             return new InstallerData()
             {
-                NetType = offlineMode ? NetConnectionType.OFFLINE : NetConnectionType.ONLINE,
+                NetType = offlineMode ? NetConnectionType.Offline : NetConnectionType.Online,
                 Option = option
             };
         }
@@ -1602,7 +1602,7 @@ namespace InsMan.InsPage
             // 最小修復・修復アップデート用のデータ群を得る
             Install.GetRepairProductDataList(ref resultList, temp, info, installedList);
 
-            if (mode == RepairMode.MINI)
+            if (mode == RepairMode.Program)
             {
                 // 最小修復用のため、プログラム本体以外を除去する
                 resultList.RemoveAll(p => !Config.IsProgramData(p.DataIdShape));

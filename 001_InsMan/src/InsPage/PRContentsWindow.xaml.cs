@@ -9,7 +9,7 @@ namespace InsMan.InsPage
     /// <summary>
     /// PRContentsWindow.xaml の相互作用ロジック
     /// </summary>
-    public partial class PRContentsWindow : Window
+    public partial class PRContentsWindow : System.Windows.Window
     {
         /// <summary>
         /// Builds one pre-checked box per entry of PRList, in list order; the order is what later

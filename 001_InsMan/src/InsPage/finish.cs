@@ -62,7 +62,7 @@ namespace InsMan.InsPage
             if (this.checkBoxStartApp.IsChecked.Value)
             {
                 Log.InstallStep(string.Format("終了時にインストールしたアプリを起動するチェックON"), false);
-                if (File.Exists(this.StartAppPath))
+                if (System.IO.File.Exists(this.StartAppPath))
                 {
                     Log.InstallStep(string.Format("{0}の起動を開始", (object)this.StartAppPath), false);
                     // A normal shell launch is tried only when the low-integrity launch returns
@@ -219,7 +219,7 @@ namespace InsMan.InsPage
             // is whatever the last pass chose, so the path is built from an empty directory and
             // the File.Exists check decides the result.
             startAppPath = Config.StartupAppFilePath(targetDir, startAppShape);
-            return File.Exists(startAppPath);
+            return System.IO.File.Exists(startAppPath);
         }
 
         /// <summary>

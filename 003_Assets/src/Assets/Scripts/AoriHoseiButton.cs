@@ -1,7 +1,6 @@
 using Assets.Scripts.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.Core.Audio;
 
 namespace Assets.Scripts
 {

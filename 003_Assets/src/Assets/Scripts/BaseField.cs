@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets.Scripts.Core.Utils;
-using Cysharp.Threading.Tasks;
 
 namespace Assets.Scripts
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Core.Utils.Extentions;
 
 namespace Assets.Scripts
 {

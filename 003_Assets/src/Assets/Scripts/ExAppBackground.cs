@@ -1,5 +1,4 @@
 using Assets.Scripts.Core.Utils;
-using Assets.Scripts.EXApp;
 using UnityEngine;
 using UnityEngine.UI;
 

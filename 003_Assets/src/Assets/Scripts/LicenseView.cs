@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Cysharp.Threading.Tasks;
 
 using Assets.Scripts.Core.Utils;
 

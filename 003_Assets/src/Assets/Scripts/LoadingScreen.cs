@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Cysharp.Threading.Tasks;
 using Assets.Scripts.Core.Utils;
 
 namespace Assets.Scripts

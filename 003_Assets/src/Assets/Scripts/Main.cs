@@ -722,7 +722,7 @@ namespace Assets.Scripts {
                   .GetStartViewCamera();
 
               SingletonMonoBehaviour<As3DViewerThumbnailComposer>.Instance
-                  .MoveMainCamera(startViewCamera);
+                  .MoveMainCamera(startViewCamera, false);
 
               SingletonMonoBehaviour<MessagePopup>.Instance.PlayLong(
                   CurrentSelfPosition.ownerName);
@@ -784,8 +784,7 @@ namespace Assets.Scripts {
                               // Normalize で例外が発生する。
                               DebugWindow.Logging.Warning(
                                     "色彩シミュレーション #ZZ正規化に失敗。"
-                              + "影響: " + uvinfo.obj_name
-                              + " " + uvinfo.inziku );
+                              + "影響: " + uvinfo.code );
                               DebugWindow.Logging.Warning(e.ToString());
                             }
                           }
@@ -826,11 +825,11 @@ namespace Assets.Scripts {
 
                   SingletonMonoBehaviour<As3DViewerThumbnailComposer>.Instance.GenerateThumbnail();
 
-                  // If there is no front camera, the scene front falls back to east.
+                  // If there is no front camera, the scene front falls back to east (Right, +X).
                   SceneFront = SingletonMonoBehaviour<As3DViewerThumbnailComposer>.Instance
                     ?.GetFrontViewCamera()
                     ?.GetEyeVectorR()
-                    .ToHDirection() ?? HDirection.E;
+                    .ToHDirection() ?? HDirection.Right;
 
                   SolarSimulator.Register(
                     AccessData.FromJsonZipFile<JsonRegion>(

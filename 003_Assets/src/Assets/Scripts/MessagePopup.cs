@@ -1,6 +1,5 @@
 using Assets.Scripts.Core;
 using Assets.Scripts.Core.Utils;
-using Assets.Scripts.Login;
 using Assets.Scripts.VRMode;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,14 +7,10 @@ using UnityEngine.UI;
 using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
-using Assets.Scripts.Operation;
-using Assets.Scripts.Content;
-using Assets.Scripts.UserInterface;
 using Assets.Scripts.Core;
 using Assets.Scripts.Core.UIComponent;
 using Assets.Scripts.Core.Utils;
 using Assets.Scripts.OptionalController;
-using Assets.Scripts.Platform.Filesystem;
 using Assets.Scripts.Platform.Media;
 using Assets.Scripts.Platform.Network;
 using Assets.Scripts.Platform.SystemSettings;
@@ -22,7 +18,7 @@ using Assets.Scripts.Quality;
 
 namespace Assets.Scripts
 {
-namespace QRCode
+namespace QRCode.QRCodeReaderUI
 {
 	public class QRCodeReader : MonoBehaviour 
 	{

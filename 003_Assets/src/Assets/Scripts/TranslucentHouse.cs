@@ -2,7 +2,6 @@ using System;
 using Assets.Scripts.PhotoWall;
 using Assets.Scripts.Core.StructData;
 using UnityEngine;
-using Assets.Scripts.Core.Model;
 using Assets.Scripts.Core.Utils;
 
 namespace Assets.Scripts

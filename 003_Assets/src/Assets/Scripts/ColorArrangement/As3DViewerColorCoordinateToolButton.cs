@@ -17,8 +17,8 @@ namespace Assets.Scripts.ColorArrangement {
 
     public void OnClick() {
       var forward = this.operation==ColorCoordinateToolButton.Operation.Forward;
-      // Common steps both sides together; any other side changes only inside or outside.
-      if(side==ColorCoordinateToolButton.Side.Common)
+      // None (屋内外共用) steps both sides together; any other side changes only inside or outside.
+      if(side==ColorCoordinateToolButton.Side.None)
       {
         ColorCoordinate.Instance.ChangeCoordinate(forward);
       }

@@ -11,7 +11,6 @@ using Assets.Scripts.SolarSimulation;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.Menu;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -28,7 +28,7 @@ namespace Assets.Scripts.Core
             // Defers all work by one frame, so nothing runs when the coroutine is created.
             yield return null;
 
-            const string color_change_filename = JsonManager.InColorChangeFileName;
+            string color_change_filename = JsonManager.InColorChangeFileName;
             var colorchanges = FromJsonZipFile<JsonColorChanges>(zipPath, color_change_filename);
 
             // A missing file and an empty list are handled the same way: the color change UI is
@@ -66,7 +66,7 @@ namespace Assets.Scripts.Core
 
             //  アニメーションデータを登録
             {
-                const string action_filename = JsonManager.InActionFileName;
+                string action_filename = JsonManager.InActionFileName;
                 var action = FromJsonZipFile<JsonActionData>(zipPath, action_filename);
 
                 // A missing action file is skipped silently; the scene still loads without

@@ -55,8 +55,8 @@ namespace Assets.Scripts.PhotoWall
         {
             // Clicking the mode that is already active toggles it off; any other button switches
             // straight to its own mode.
-            var newMode = (MaterialModeManager.Instance.Mode != mode) ? mode : MaterialMode.OFF;
-            MaterialModeManager.Instance.SetMode(newMode);
+            var newMode = (MaterialModeManager.Instance.Mode != mode) ? mode : MaterialMode.標準;
+            MaterialModeManager.Instance.SetMode(newMode, 0);
 
             // The popup shows the enum name of the mode that was chosen.
             SingletonMonoBehaviour<MessagePopup>.Instance.Play(newMode.ToString());

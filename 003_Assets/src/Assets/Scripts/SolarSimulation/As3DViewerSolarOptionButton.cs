@@ -1,4 +1,4 @@
-using Assets.Scripts.Core.SolarSimulator;
+using static Assets.Scripts.Core.SolarSimulator;
 using Assets.Scripts.Core.Utils;
 using Assets.Scripts.Lib;
 using UnityEngine;

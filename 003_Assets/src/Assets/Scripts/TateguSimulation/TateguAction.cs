@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Core.JsonData.JsonActionData;
+using static Assets.Scripts.Core.JsonData.JsonActionData;
 using Assets.Scripts.Core.StructData;
 using Assets.Scripts.Core.Utils;
 using Assets.Scripts.SoundEffect;

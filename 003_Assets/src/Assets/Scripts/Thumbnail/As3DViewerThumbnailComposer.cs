@@ -37,7 +37,7 @@ namespace Assets.Scripts.Thumbnail
 
 			public TexDictionary() { }
 			public TexDictionary(IEnumerable<KeyValuePair<JsonCamera, RenderTexture>> collection)
-				: base(collection)
+				: base(collection.ToDictionary(i => i.Key, i => i.Value))
 			{
 			}
 			/// <summary>

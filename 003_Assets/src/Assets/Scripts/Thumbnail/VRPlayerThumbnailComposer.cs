@@ -1,7 +1,7 @@
 using Assets.Scripts.Core;
 using Assets.Scripts.Core.JsonData;
-using Assets.Scripts.Core.JsonData.JsonColorChanges;
-using Assets.Scripts.Core.SolarSimulator;
+using static Assets.Scripts.Core.JsonData.JsonColorChanges;
+using static Assets.Scripts.Core.SolarSimulator;
 using Assets.Scripts.Core.Utils;
 using Assets.Scripts.SolarSimulation;
 using Assets.Scripts.VRMode;

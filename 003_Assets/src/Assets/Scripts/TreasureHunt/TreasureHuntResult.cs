@@ -2,7 +2,6 @@ using Assets.Scripts.Core.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using Assets.Scripts.Core.Logger;
 
 namespace Assets.Scripts.TreasureHunt
 {

@@ -98,8 +98,7 @@ namespace Assets.Scripts.TreasureHunt
         {
             switch (e.Type)
             {
-                case TreasureObjectManager.UpdateTreasureFoundEventArgs.UpdateType.FoundAllMessage:
-                case TreasureObjectManager.UpdateTreasureFoundEventArgs.UpdateType.FoundNewPart:
+                case TreasureObjectManager.UpdateTreasureFoundEventArgs.UpdateType.FoundNew:
                     ShowMessage(e.Message);
 
                     // ゲームクリアしてないなら
@@ -160,7 +159,7 @@ namespace Assets.Scripts.TreasureHunt
                 msg.Split('\n', '\r')
                 .Where(i => !string.IsNullOrWhiteSpace(i));
 
-            text.text = string.Join('\n', separatedMsg);
+            text.text = string.Join("\n", separatedMsg);
         }
 
         private void ShowGuideMessageLater(double showSeconds)

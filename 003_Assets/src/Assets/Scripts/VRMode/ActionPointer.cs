@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.VRMode.Core.UI;
 using UnityEngine;
 using Valve.VR;
 using Assets.Scripts.Core.Utils;
 using Assets.Scripts.ColorArrangement;
-using Assets.Scripts.Tategu.VR;
-using Assets.Scripts.VRMode.Notify;
 
 namespace Assets.Scripts.VRMode
 {

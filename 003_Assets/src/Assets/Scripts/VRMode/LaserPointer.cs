@@ -1,4 +1,3 @@
-using Assets.Scripts.VRMode.Core.UI;
 using Assets.Scripts.Core;
 using UnityEngine;
 using Valve.VR;

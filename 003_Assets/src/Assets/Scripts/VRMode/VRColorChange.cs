@@ -1,6 +1,6 @@
 using Assets.Scripts.ColorArrangement;
 using Assets.Scripts.Core;
-using Assets.Scripts.Core.JsonData.JsonColorChanges;
+using static Assets.Scripts.Core.JsonData.JsonColorChanges;
 using Assets.Scripts.Core.Utils;
 using System;
 using System.Collections.Generic;

@@ -88,7 +88,7 @@ namespace Assets.Scripts.VRMode
             {
                 // The fallback only runs when the thumbnail mode is not the enum default;
                 // otherwise the current thumbnails are left as they are.
-                if (SingletonMonoBehaviour<As3DViewerThumbnailComposer>.Instance.currentVRThumbnailMode != default(As3DViewerThumbnailComposer.VRThumbnailMode))
+                if (SingletonMonoBehaviour<As3DViewerThumbnailComposer>.Instance.currentVRThumbnailMode != default(IThumbnailComposer.Mode))
                 {
                     string th = SingletonMonoBehaviour<As3DViewerThumbnailComposer>.Instance.JsonCameraSet.GetTopThumbnailKeyUserVR();
                     if (th != null)

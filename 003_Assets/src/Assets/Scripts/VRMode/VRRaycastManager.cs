@@ -109,7 +109,7 @@ namespace Assets.Scripts.VRMode
 			GameObject go = hit.collider != null ? hit.collider.gameObject : null;
 			if(go != null)
 			{
-				StructData.Part info = new StructData.Part();
+				Core.StructData.Part info = new Core.StructData.Part();
 				if(Main.Instance.SceneData.GetPartDataFromGameObject(ref info, go))
 				{
 					info.OnTapped();

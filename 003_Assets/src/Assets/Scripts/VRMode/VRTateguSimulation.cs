@@ -44,7 +44,7 @@ namespace Assets.Scripts.VRMode
 			// nothing.
 			if(hit.collider != null)
 			{
-				StructData.Part info = new StructData.Part();
+				Core.StructData.Part info = new Core.StructData.Part();
 				if(Main.Instance.SceneData.GetPartDataFromGameObject(ref info, hit.collider.gameObject))
 				{
 					info.OnTapped();

@@ -413,7 +413,7 @@ public sealed class JsonTreasureHuntData{
         [System.Serializable]
         public sealed class Treasure{
             public override string ToString()
-              => $"{{pos={{{string.Join(',', pos.Select(i => i.ToString()))}}}, height={height}, message={message}}}";
+              => $"{{pos={{{string.Join(",", pos.Select(i => i.ToString()))}}}, height={height}, message={message}}}";
 
             /// <summary>
             /// A treasure needs exactly two coordinates, X and Z; a null pos is invalid.

@@ -813,8 +813,8 @@ namespace Assets.Scripts.Core.StructData {
                 mat.SetFloat("_DanmenPos", pos);
             }
             // Sun shadows are disabled in any cross-section mode and restored to soft shadows when
-            // the mode is Off.
-            if (mode != ShaderDanmenMode.Off) {
+            // the mode is None (no cut).
+            if (mode != ShaderDanmenMode.None) {
                 // 影なし
                 RenderSettings.sun.shadows = LightShadows.None;
             }

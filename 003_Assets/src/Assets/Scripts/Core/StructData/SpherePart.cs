@@ -1,5 +1,4 @@
 using Assets.Scripts.ColorArrangement;
-using Assets.Scripts.Common;
 using UnityEngine;
 
 namespace Assets.Scripts.Core.StructData

@@ -47,7 +47,7 @@ namespace Assets.Scripts.Core.StructData
             gameObject.transform.parent = parentObject.transform;
 
             //SpotLightにCommon_Core_JsonDataの情報をSet
-            Light light = gameObject.GetComponent<Light>();
+            UnityEngine.Light light = gameObject.GetComponent<UnityEngine.Light>();
             // Stored intensity is halved; zero or negative becomes 0, e.g. 3 becomes 1.5.
             light.intensity = ConvertIntensity(this.intensity);
             // An unparsable or null colour string falls back to white rather than failing.

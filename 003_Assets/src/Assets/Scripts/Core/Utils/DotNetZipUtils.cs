@@ -22,14 +22,14 @@ namespace Assets.Scripts.Core.Utils
             {
                 return(null);
             }
-            return(ZipFile.Read(new MemoryStream(data), Encoding.ShiftJis));
+            return(ZipFile.Read(new MemoryStream(data), new ReadOptions { Encoding = Encoding.ShiftJis }));
         }
         public static ZipFile GetZipFileFromLocalStorage(string path)
         {
-            return(ZipFile.Read(path, Encoding.ShiftJis));
+            return(ZipFile.Read(path, new ReadOptions { Encoding = Encoding.ShiftJis }));
         }
 
-        public static Ionic.Zlib.CrcCalculatorStream OpenReader(ZipFile zip, string fileName, string password)
+        public static Ionic.Crc.CrcCalculatorStream OpenReader(ZipFile zip, string fileName, string password)
         {
             if (password is null)
             {

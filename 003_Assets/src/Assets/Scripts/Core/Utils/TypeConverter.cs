@@ -8,7 +8,7 @@ namespace Assets.Scripts.Core.Utils
         //------------------------------------------------------
         // Public: Function
         //------------------------------------------------------
-        public static List<UnityEngine.Vector3> ArrayToVector3(float[] items)
+        public static List<UnityEngine.Vector3> ArrayToVector3(this float[] items)
         {
             // Length must be a multiple of 3, e.g. 6 floats give 2 vectors. An empty array gives
             // an empty list.
@@ -24,7 +24,7 @@ namespace Assets.Scripts.Core.Utils
             return(ret);
         }
 
-        public static List<UnityEngine.Vector2> ArrayToVector2(float[] items)
+        public static List<UnityEngine.Vector2> ArrayToVector2(this float[] items)
         {
             // Consecutive pairs become (x, y). An odd length throws before any vector is built.
             if(items.Length % 2 != 0)

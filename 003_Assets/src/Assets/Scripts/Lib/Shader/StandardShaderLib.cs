@@ -137,19 +137,19 @@ namespace Assets.Scripts.Lib.Shader
                          RenderQueue.Transparent)
         };
 
-        public static void SetMainTex(Material mat, Texture tex)
+        public static void SetMainTex(this Material mat, Texture tex)
         {
             mat.SetTexture("_MainTex", tex);
         }
 
-        public static void SetAlphaTex(Material mat, Texture tex)
+        public static void SetAlphaTex(this Material mat, Texture tex)
         {
             mat.SetTexture("_AlphaTex", tex);
             // The keyword stays on; nothing here turns it off again.
             mat.EnableKeyword("_ALPHATEX_ON");
         }
 
-        public static void SetMode(Material mat, Mode mode)
+        public static void SetMode(this Material mat, Mode mode)
         {
             var info = ModeInfos.FirstOrDefault(i => i.Mode == mode);
             // A mode not in the table leaves the material unchanged.

@@ -129,8 +129,7 @@ namespace Assets.Scripts.TreasureHunt.VR
 			
 			switch (phase)
 			{
-				case TreasureHuntSearchPhase.Found:
-				case TreasureHuntSearchPhase.AllFound:
+				case TreasureHuntSearchPhase.FoundAll:
 					// 発見したら画面操作
 					SetPointerMode(PointerMode.MenuPoint);
 					break;

@@ -10,9 +10,9 @@ namespace Assets.Scripts.VRMode.Menu
 
         public void OnClick()
         {
-            // Pressing the button of the mode already active returns to NORMAL, so each button
+            // Pressing the button of the mode already active returns to 標準, so each button
             // toggles its own mode.
-            MaterialMode nextMode = MaterialModeManager.Instance.Mode == mode ? MaterialMode.NORMAL : mode;
+            MaterialMode nextMode = MaterialModeManager.Instance.Mode == mode ? MaterialMode.標準 : mode;
             MaterialModeManager.Instance.SetMode(nextMode, 0);
 
             // Shows the enum name of the mode now applied.

@@ -1,0 +1,10 @@
+namespace Assets.Scripts
+{
+    /// <summary>
+    /// アプリケーションモード
+    /// </summary>
+    public enum ApplicationMode
+    {
+        As3DViewer,
+    }
+}
