@@ -57,6 +57,7 @@ namespace UnityEngine
             foreach (var d in destroyQueue.Where(d => d.at <= Time.time).ToList()) { destroyQueue.Remove(d); Object.DestroyImmediate(d.obj); }
             Input.EndFrame();
             if (!quitRequested) return;
+            Application.RaiseQuitting();
             foreach (var mb in behaviours.ToList()) if (!mb.dead && mb.gameObject.activeInHierarchy) Send(mb, "OnApplicationQuit");
             foreach (var g in objects.Where(g => g.transform.parent == null).ToList()) g.DestroyTree();
             HasQuit = true;
@@ -222,6 +223,8 @@ namespace UnityEngine
         static string dataPath;
         public static string persistentDataPath => dataPath ?? (dataPath = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), productName)).FullName);
         public static void Quit() => PlayerLoop.quitRequested = true;
+        public static event Action quitting;
+        internal static void RaiseQuitting() => quitting?.Invoke();
     }
 
     // Unity's serialization rule: public or [SerializeField] instance fields of serializable types; no properties.
@@ -327,7 +330,7 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    // Assets from the Resources folder beside the app: images, text/bytes files, and prefabs/ScriptableObjects in their JSON form.
+    // Assets from the Resources folder beside the app: images, text/bytes files, prefabs/ScriptableObjects in their JSON form, materials (.mat: a blank placeholder).
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
@@ -342,8 +345,9 @@ namespace UnityEngine
             var files = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").Where(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path)).ToArray() : new string[0];
             var image = files.FirstOrDefault(f => images.Contains(Path.GetExtension(f).ToLowerInvariant()));
             var json = files.FirstOrDefault(f => Path.GetExtension(f) == ".json");
+            bool mat = files.Any(f => Path.GetExtension(f) == ".mat");
             Object o = null;
-            if (type == typeof(TextAsset) || type == typeof(Object) && image == null && json == null) o = files.Length > 0 ? new TextAsset(File.ReadAllBytes(files[0])) : null;
+            if (type == typeof(TextAsset) || type == typeof(Object) && image == null && json == null && !mat) o = files.Length > 0 ? new TextAsset(File.ReadAllBytes(files[0])) : null;
             else if (typeof(Texture).IsAssignableFrom(type) || typeof(Sprite) == type || type == typeof(Object) && image != null)
             {
                 var tex = new Texture2D(2, 2);
@@ -362,7 +366,7 @@ namespace UnityEngine
                 }
                 else o = ScriptableObject.Create(FindType((string)j["type"]), so => SetFields(so, j["fields"] as JObject, null));
             }
-            else if (typeof(Material) == type) o = new Material(Shader.Find("Standard"));
+            else if (typeof(Material) == type || mat) o = new Material(Shader.Find("Standard"));
             else if (type != typeof(GameObject) && !typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) o = (Object)Activator.CreateInstance(type, true);
             if (o is null) return null;
             o.name = Path.GetFileName(path);

@@ -364,7 +364,7 @@ namespace InsMan.Cmn
 				return string.Empty;
 			}
 
-			var firstDir = zip.FirstOrDefault(data => data.IsDirectory);
+			var firstDir = zip.FirstOrDefault(data => data.IsDirectory || 0 < data.FileName.IndexOf('/'));
 			if (firstDir == null)
 			{
 				return string.Empty;

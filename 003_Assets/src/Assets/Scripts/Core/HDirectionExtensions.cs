@@ -9,7 +9,7 @@ namespace Assets.Scripts.Core {
         /// </summary>
         public static HDirection ToHDirection(this Vector3 vec) {
             var v2 = new Vector2(vec.x, vec.z);
-            if ( vec.IsZero() ) {
+            if ( v2.IsZero() ) {
                 return HDirection.None;
             }
 

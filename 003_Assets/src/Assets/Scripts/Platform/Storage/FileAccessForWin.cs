@@ -165,9 +165,8 @@ namespace Assets.Scripts.Platform.Storage
                 // name.
                 InitializeSharedMemory();
 
-                // 1024 bytes; the path is read back as chars, so the length argument is a char
-                // count, not a byte count.
-                share_mem = MemoryMappedFile.CreateNew(SharedMemoryName, 1024);
+                // 2048 bytes: room for the 1024 UTF-16 chars read back below.
+                share_mem = CreateSharedMemory(2048);
                 accessor = share_mem.CreateViewAccessor();
 
                 using (var FileAccessScript_exec_process = new System.Diagnostics.Process())
@@ -188,7 +187,6 @@ namespace Assets.Scripts.Platform.Storage
 
                     //ファイル名を共有メモリから読み取る
                     char[] buffer = new char[1024];
-                    // Reads 1024 chars (2048 bytes) from a 1024-byte view.
                     accessor.ReadArray(0, buffer, 0, 1024);
                     string result = ReadAsFilePath(buffer);
                     // The mapping is released right after reading, so no handle is left between
@@ -264,7 +262,7 @@ namespace Assets.Scripts.Platform.Storage
             {
                 InitializeSharedMemory();
 
-                share_mem = MemoryMappedFile.CreateNew(SharedMemoryName, 1024);
+                share_mem = CreateSharedMemory(2048);
                 accessor = share_mem.CreateViewAccessor();
 
                 using (var FileAccessScript_exec_process = new System.Diagnostics.Process())
@@ -303,6 +301,20 @@ namespace Assets.Scripts.Platform.Storage
             ".jpeg",
             ".png",
         };
+
+        /// <summary>
+        /// Under Mono a named mapping is visible only inside the process that created it, so where
+        /// the platform is not Windows the mapping of that name is the file /dev/shm/&lt;name&gt;,
+        /// which the helper opens.
+        /// </summary>
+        private static MemoryMappedFile CreateSharedMemory(long capacity)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return MemoryMappedFile.CreateNew(SharedMemoryName, capacity);
+            }
+            return MemoryMappedFile.CreateFromFile("/dev/shm/" + SharedMemoryName, FileMode.Create, null, capacity);
+        }
 
         /// <summary>
         /// 共有メモリを初期化する
