@@ -288,7 +288,7 @@ namespace UnityEngine
                     var list = (IList)Activator.CreateInstance(v.GetType());
                     foreach (var e in l) list.Add(Clone(e, map));
                     return list;
-                case Events.UnityEventBase _: return Activator.CreateInstance(v.GetType(), true);
+                case Events.UnityEventBase e: return e.CloneFor(t => map.TryGetValue(t, out var m) ? (Object)m : t);
                 default: return v.GetType().IsValueType || !v.GetType().IsSerializable ? v : CloneFields(v, Activator.CreateInstance(v.GetType(), true), map);
             }
         }
@@ -409,6 +409,13 @@ namespace UnityEngine
         static object Value(JToken v, Type type, GameObject root)
         {
             if (v.Type == JTokenType.String && ((string)v).StartsWith("#")) return Ref(((string)v).Substring(1), type, root);
+            // A UnityEvent's persistent listeners: ["#Child/Path/TypeName.Method", ...] (the root itself: "#/TypeName.Method").
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(type) && v is JArray calls)
+            {
+                var e = (Events.UnityEventBase)Activator.CreateInstance(type, true);
+                foreach (string c in calls) { int dot = c.LastIndexOf('.'); e.persistent.Add(((Object)Ref(c.Substring(1, dot - 1), typeof(Object), root), c.Substring(dot + 1))); }
+                return e;
+            }
             if (v is JArray a && a.Count > 0 && a.All(e => e.Type == JTokenType.String && ((string)e).StartsWith("#")))
             {
                 var et = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];

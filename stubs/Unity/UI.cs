@@ -51,12 +51,21 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> calls = new List<Delegate>();
         public void RemoveAllListeners() => calls.Clear();
+        // Listeners set in the prefab (Unity's persistent calls): a target object and a method without parameters; called first, kept by RemoveAllListeners.
+        internal readonly List<(Object target, string method)> persistent = new List<(Object, string)>();
+        protected void InvokePersistent() { foreach (var (t, m) in persistent.ToArray()) if (t) t.GetType().GetMethod(m, Type.EmptyTypes).Invoke(t, null); }
+        internal UnityEventBase CloneFor(Func<Object, Object> map)
+        {
+            var e = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+            foreach (var (t, m) in persistent) e.persistent.Add((map(t), m));
+            return e;
+        }
     }
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
+        public void Invoke() { InvokePersistent(); foreach (UnityAction a in calls.ToArray()) a(); }
     }
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
