@@ -1,39 +1,122 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Assets.Scripts;
 using Assets.Scripts.Core;
-using Assets.Scripts.Core.StructData;
 using Assets.Scripts.Platform.Storage;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Viewer.Tests
 {
+    // The load job (card 1): each way in, then the outcomes and rules on its path.
     [Collection("Viewer")]
     public class LoadTests
     {
         readonly ViewerWorld world;
-        public LoadTests(ViewerWorld world) { this.world = world; }
+        public LoadTests(ViewerWorld world) { this.world = world; world.CloseDialogs(); world.Errors.Clear(); }
 
+        static string Exe => typeof(LoadTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "PlayerExe").Value;
+
+        // Way 1: the start command with a house file. The player runs Main.LateStart for real (it copies the file to the stored data
+        // file, then ends at the refused licence); the load it starts is then run behind the licence by the same two steps in this world.
         [Fact]
         public void CommandLineCopyAndLoad()
         {
-            world.Errors.Clear();
             var zip = new HouseData().Write();
+            var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "viewer_cli_" + Guid.NewGuid().ToString("N"))).FullName;
+            var info = new ProcessStartInfo("mono", $"\"{Path.GetFullPath(Exe)}\" \"{zip}\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            info.EnvironmentVariables["XDG_DATA_HOME"] = data;
+            using (var p = Process.Start(info))
+            {
+                var output = p.StandardOutput.ReadToEndAsync(); var error = p.StandardError.ReadToEndAsync();
+                Assert.True(p.WaitForExit(60000));
+                Assert.Contains("CommandLineArgs : " + zip, output.Result);
+                Assert.Contains("CustomerMan: SV_InitWebLicense -> 0 (refused)", error.Result);
+            }
+            Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(Path.Combine(data, "Player", "3dcloud.bytes")));
+            Directory.Delete(data, true);
+
             Assert.True(world.Load(zip), string.Join("\n", world.Errors));
+            Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(DataManager.GetCADDataPath()));
             ViewerWorld.Frames(10);
-            var root = world.Main.SceneData.scene.gameObject;
+            var scene = world.Main.SceneData;
+            var root = scene.scene.gameObject.transform;
             Assert.Equal("House", root.name);
-            System.Console.WriteLine(Dump(root.transform, ""));
-            System.Console.WriteLine(string.Join("\n", world.Errors));
+            Assert.Equal(new[] { "3D立体(壁)", "3D立体(床)", "Light(Clone)" }, root.Cast<Transform>().Select(t => t.name));
+            Assert.Equal(new[] { "1F床", "2F床" }, root.Find("3D立体(床)").Cast<Transform>().Select(t => t.name));
+            var floor1 = root.Find("3D立体(床)/1F床/1F床").GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal((4, 4, 6), (floor1.vertices.Length, floor1.uv.Length, floor1.GetIndices(0).Length));
+            Assert.Equal(new[] { "F1", "F2", "W1" }, scene.codeGameObjectDic.Keys.OrderBy(k => k));
+            var wood = root.Find("3D立体(床)/1F床/1F床").GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.Same(wood, root.Find("3D立体(床)/2F床/2F床").GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Equal("Wood(Clone)", wood.name);
+            Assert.Equal("Siding(Clone)", root.Find("3D立体(壁)/外壁/外壁").GetComponent<MeshRenderer>().sharedMaterial.name);
+            Assert.NotNull(TextureDB.GetTexture("wood.png"));
+            Assert.Same(TextureDB.GetTexture("wood.png"), wood.GetTexture("_MainTex"));
+            var pl1 = root.Find("Light(Clone)/PL1");
+            Assert.False(pl1.gameObject.activeSelf);
+            Assert.Equal(1.3f, pl1.GetComponent<UnityEngine.Light>().intensity, 4);
+            Assert.Equal(new Color(1f, 240 / 255f, 224 / 255f), pl1.GetComponent<UnityEngine.Light>().color);
+            Assert.Null(world.Dialog);
+            Assert.Equal(ToolShowMode.Show, ToolShowModeManager.Instance.Mode);
+            Assert.Equal("山田様邸", LongText());
+            Assert.Equal(HDirection.Right, world.Main.SceneFront);
         }
 
+        // Way 2: stored data at start: the Reload Dialog (opened by Main.ReadyToStart); yes loads the stored file.
         [Fact]
-        public void NotAZipShowsLoadError()
+        public void ReloadFromStoredData()
         {
-            var bad = Path.GetTempFileName();
-            File.WriteAllText(bad, "not a zip");
-            world.Load(bad, 30);
+            DataManager.StoreCADData(File.ReadAllBytes(House("Stored").Write()));
+            OpenReloadDialog();
+            world.Press(true);
+            Assert.True(world.WaitReady(also: () => SceneName() == "Stored"), string.Join("\n", world.Errors));
+            Assert.Null(world.Dialog);
+        }
+
+        // Way 3: the Reload Dialog's "no" opens the file dialog of the real helper (WinFileAccess.exe --select --sv beside this
+        // test), driven with xdotool on an X display of its own: a picked file is stored and loaded; a cancel reopens the Reload Dialog.
+        [Fact]
+        public void FileDialogThroughTheHelper()
+        {
+            var picked = House("Picked").Write();
+            DataManager.StoreCADData(File.ReadAllBytes(House("Stored").Write()));
+            using (var x = new OwnDisplay())
+            {
+                OpenReloadDialog();
+                world.Press(false);
+                Assert.False(world.Dialog.activeSelf);
+                var box = x.WaitForWindow("3Dデータを選択してください");
+                Assert.NotNull(box);
+                x.Do($"mousemove {box[0] + 300} {box[1] + box[3] - 49} click 1"); Thread.Sleep(300);
+                x.Do($"type --delay 20 \"{picked}\""); x.Do("key Return");
+                Assert.True(x.Pump(() => world.Main.IsReadySceneData && SceneName() == "Picked"), string.Join("\n", world.Errors));
+                Assert.Equal(File.ReadAllBytes(picked), File.ReadAllBytes(DataManager.GetCADDataPath()));
+
+                OpenReloadDialog();
+                world.Press(false);
+                Assert.NotNull(x.WaitForWindow("3Dデータを選択してください"));
+                x.Do("key Escape");
+                Assert.True(x.Pump(() => world.Dialog?.activeSelf == true));
+                Assert.Equal("Reload Dialog", world.Dialog.name);
+            }
+        }
+
+        // The outcomes the code defines for bad input: not a zip, no app.json, no model.json → Load Error; OK closes it, tools shown.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("app.json")]
+        [InlineData("model.json")]
+        public void BadFileShowsLoadError(string missing)
+        {
+            var zip = missing == null ? Path.GetTempFileName() : new HouseData().Without(missing).Write();
+            if (missing == null) File.WriteAllText(zip, "not a zip");
+            Assert.False(world.Load(zip, 60));
             Assert.Equal("Load Error Dialog", world.Dialog?.name);
             world.Press();
             ViewerWorld.Frames(2);
@@ -41,8 +124,171 @@ namespace Viewer.Tests
             Assert.Equal(ToolShowMode.Show, ToolShowModeManager.Instance.Mode);
         }
 
-        static string Dump(Transform t, string indent) =>
-            indent + t.name + (t.gameObject.activeSelf ? "" : " (inactive)") + " [" + string.Join(",", t.gameObject.GetComponents<UnityEngine.Component>().Select(c => c.GetType().Name)) + "]\n"
-            + string.Concat(t.Cast<Transform>().Select(c => Dump(c, indent + "  ")));
+        [Fact]
+        public void NewerDataAsksForAnAppUpdate()
+        {
+            Assert.False(world.Load(new HouseData("1.3.2").Write(), 60));
+            Assert.Equal("App Update Dialog", world.Dialog?.name);
+            Assert.Null(world.Main.SceneData);
+        }
+
+        // Data older than 1.2.1 gets the owner suffix "様邸", whatever plan.json says.
+        [Theory]
+        [InlineData("1.2.0", "山田様邸")]
+        [InlineData("1.2.1", "山田さま")]
+        public void OwnerSuffixOfOldData(string version, string owner)
+        {
+            var house = new HouseData(version);
+            house.With("plan.json", Encoding(house.Entries["plan.json"]).Replace("様邸", "さま"));
+            Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors));
+            Assert.Equal(owner, CurrentSelfPosition.ownerName);
+            Assert.Equal(owner, LongText());
+        }
+
+        // The second load is started on its own file (the stored file is held open by the running load).
+        [Fact]
+        public void SecondLoadCancelsTheFirst()
+        {
+            world.Load(House("First").Write(), 0);
+            ViewerWorld.Frames(2);
+            world.Main.OnDataReceived(House("Second").Write());
+            Assert.True(world.WaitReady(also: () => SceneName() == "Second"), string.Join("\n", world.Errors));
+            ViewerWorld.Frames(10);
+            Assert.Null(GameObject.Find("First"));
+            Assert.Null(world.Dialog);
+        }
+
+        // LowerCompatibility compared part by part with the data version; not three parts → Load Error.
+        [Theory]
+        [InlineData("2.1.0", null)]
+        [InlineData("1.9.9", null)]
+        [InlineData("2.0.12", null)]
+        [InlineData("2.1.5", "App Update Dialog")]
+        [InlineData("2.2.0", "App Update Dialog")]
+        [InlineData("3.0.0", "App Update Dialog")]
+        [InlineData("2.1", "Load Error Dialog")]
+        [InlineData("2.1.0.1", "Load Error Dialog")]
+        [InlineData("2.x.0", "Load Error Dialog")]
+        public void LowerCompatibilityComparison(string dataVersion, string dialog)
+        {
+            var prefs = world.Main.appPrefs;
+            var kept = prefs.LowerCompatibility;
+            prefs.LowerCompatibility = "2.1.0";
+            try
+            {
+                Assert.Equal(dialog == null, world.Load(new HouseData(dataVersion).Write(), 300));
+                Assert.Equal(dialog, world.Dialog?.name);
+            }
+            finally { prefs.LowerCompatibility = kept; }
+        }
+
+        // components.json holds one component per line: the same components written over several lines do not load.
+        [Fact]
+        public void ComponentsOnePerLine()
+        {
+            var house = new HouseData();
+            var lines = Encoding(house.Entries["components.json"]).Split('\n');
+            Assert.True(world.Load(house.With("components.json", string.Join("\r\n", lines) + "\r\n").Write()));
+            Assert.Equal(2, world.Main.SceneData.components.items.Count());
+            Assert.False(world.Load(house.With("components.json", string.Join("\n", lines).Replace("{\"name\"", "\n{\"name\"")).Write(), 120));
+            Assert.Null(GameObject.Find("House"));
+        }
+
+        // Encrypted entries are read with the settings' DataPassword; another password is a Load Error.
+        [Theory]
+        [InlineData("secret", true)]
+        [InlineData("", false)]
+        public void PasswordProtectedEntries(string password, bool loads)
+        {
+            var prefs = world.Main.appPrefs;
+            var kept = prefs.DataPassword;
+            prefs.DataPassword = password;
+            try
+            {
+                Assert.Equal(loads, world.Load(new HouseData { Password = "secret" }.Write(), 120));
+                Assert.Equal(loads ? null : "Load Error Dialog", world.Dialog?.name);
+                if (loads) { ViewerWorld.Frames(10); Assert.NotNull(TextureDB.GetTexture("wood.png")); }
+            }
+            finally { prefs.DataPassword = kept; }
+        }
+
+        // A JPEG texture's alpha mask (<name>_a.jpg beside it, here at the textures/ root) is loaded and set on its material.
+        [Fact]
+        public void AlphaMaskOfARootTexture()
+        {
+            var house = new HouseData();
+            house.With("components.json", Encoding(house.Entries["components.json"]).Replace("wood.png", "glass.jpg"));
+            house.Entries["textures/glass.jpg"] = HouseData.Png(8, 4, System.Drawing.Color.LightBlue, System.Drawing.Imaging.ImageFormat.Jpeg);
+            house.Entries["textures/glass_a.jpg"] = HouseData.Png(8, 4, System.Drawing.Color.Gray, System.Drawing.Imaging.ImageFormat.Jpeg);
+            Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors));
+            ViewerWorld.Frames(10);
+            var glass = world.Main.SceneData.scene.gameObject.transform.Find("3D立体(床)/1F床/1F床").GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.Same(TextureDB.GetTexture("glass.jpg"), glass.GetTexture("_MainTex"));
+            Assert.NotNull(TextureDB.GetTexture("glass_a.jpg"));
+            Assert.Same(TextureDB.GetTexture("glass_a.jpg"), glass.GetTexture("_AlphaTex"));
+        }
+
+        static HouseData House(string sceneName)
+        {
+            var house = new HouseData();
+            return house.With("model.json", Encoding(house.Entries["model.json"]).Replace("\"House\"", "\"" + sceneName + "\""));
+        }
+        string SceneName() => world.Main.SceneData?.scene?.gameObject.name;
+        static string Encoding(byte[] b) => System.Text.Encoding.UTF8.GetString(b);
+        static string LongText() => ((GameObject)ViewerWorld.Get(MessagePopup.Instance, "LongAnimation")).GetComponent<Text>().text;
+
+        void OpenReloadDialog()
+        {
+            if (DeepLinkProvider.Instance == null) ViewerWorld.Make<DeepLinkProvider>("DeepLinkProvider");
+            world.Main.ReadyToStart();
+            Assert.Equal("Reload Dialog", world.Dialog?.name);
+        }
+
+        // An Xvfb display of this test's own (so no other test's dialog shares it), set as DISPLAY for the helper the viewer starts.
+        sealed class OwnDisplay : IDisposable
+        {
+            readonly Process server;
+            readonly string display, kept = Environment.GetEnvironmentVariable("DISPLAY");
+            public OwnDisplay()
+            {
+                server = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1280x1024x24") { UseShellExecute = false, RedirectStandardOutput = true });
+                display = ":" + server.StandardOutput.ReadLine().Trim();
+                Environment.SetEnvironmentVariable("DISPLAY", display);
+            }
+
+            public string Do(string args)
+            {
+                var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
+                info.EnvironmentVariables["DISPLAY"] = display;
+                using (var p = Process.Start(info)) { var output = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return output; }
+            }
+
+            // Frames, in real time (the helper is another process), until done or 30 s have passed.
+            public bool Pump(Func<bool> done, int ms = 30000)
+            {
+                for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(10)) { if (done()) { ViewerWorld.Frames(1); return true; } ViewerWorld.Frames(1); }
+                return false;
+            }
+
+            // The window's X, Y, WIDTH, HEIGHT once a window of that title shows (frames run meanwhile), else null.
+            public int[] WaitForWindow(string title)
+            {
+                for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < 30000; ViewerWorld.Frames(1), Thread.Sleep(200))
+                    foreach (var id in Do("search --onlyvisible --name \"\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                        if (Do("getwindowname " + id).Trim() == title)
+                        {
+                            var g = Do("getwindowgeometry --shell " + id).Split('\n').Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => l.Split('=')[1].Trim());
+                            return new[] { "X", "Y", "WIDTH", "HEIGHT" }.Select(k => int.Parse(g[k])).ToArray();
+                        }
+                return null;
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("DISPLAY", kept);
+                Process.Start("kill", server.Id.ToString()).WaitForExit(); // TERM, so the server removes its lock and socket
+                server.WaitForExit(5000); server.Dispose();
+            }
+        }
     }
 }

@@ -44,13 +44,13 @@ namespace Viewer.Tests
         public static string MeshPart(string name, string code, int buzaiType, string positions, string normals) =>
             $"{{\"name\":\"{name}\",\"code\":\"{code}\",\"buzai_type\":{buzaiType},\"positions\":[{positions}],\"uvs\":[0,0,1,0,1,1,0,1],\"normals\":[{normals}],\"indices\":[0,2,1,0,3,2]}}";
 
-        public static byte[] Png(int width, int height, Color color)
+        public static byte[] Png(int width, int height, Color color, ImageFormat format = null)
         {
             using (var bmp = new System.Drawing.Bitmap(width, height))
             using (var ms = new MemoryStream())
             {
                 using (var g = Graphics.FromImage(bmp)) g.Clear(color);
-                bmp.Save(ms, ImageFormat.Png);
+                bmp.Save(ms, format ?? ImageFormat.Png);
                 return ms.ToArray();
             }
         }

@@ -53,8 +53,8 @@ namespace Assets.Scripts.Core
             var name = Path.GetFileNameWithoutExtension(path);
             var ext = Path.GetExtension(path);
             // Drops the two-character "_a" suffix. Example: "dir\roof_a.jpg" gives "dir\roof.jpg".
-            // The path is rejoined with a backslash.
-            return dir + @"\" + name.Substring(0, name.Length - 2) + ext;
+            // The path is rejoined with a backslash, when it has a directory.
+            return (dir == "" ? "" : dir + @"\") + name.Substring(0, name.Length - 2) + ext;
         }
         public string GetAlphaMaskPath()
         {
@@ -70,9 +70,8 @@ namespace Assets.Scripts.Core
             var dir = Path.GetDirectoryName(path);
             var name = Path.GetFileNameWithoutExtension(path);
             var ext = Path.GetExtension(path);
-            // Example: "dir\roof.jpg" gives "dir\roof_a.jpg". When the path has no directory, the
-            // result starts with a backslash.
-            return dir + @"\" + name + "_a" + ext;
+            // Example: "dir\roof.jpg" gives "dir\roof_a.jpg", and "roof.jpg" gives "roof_a.jpg".
+            return (dir == "" ? "" : dir + @"\") + name + "_a" + ext;
         }
 
         public void SetTextureTo(Material mat)

@@ -313,6 +313,8 @@ namespace Assets.Scripts.Platform.Storage
             {
                 return MemoryMappedFile.CreateNew(SharedMemoryName, capacity);
             }
+            // Mono truncates an existing file to 0 without growing it to capacity, so the file an earlier dialog left is removed first.
+            File.Delete("/dev/shm/" + SharedMemoryName);
             return MemoryMappedFile.CreateFromFile("/dev/shm/" + SharedMemoryName, FileMode.Create, null, capacity);
         }
 
