@@ -41,7 +41,7 @@ namespace Assets.Scripts.Core
         public void ReverseToolShowMode()
         {
             // Any mode other than Show toggles back to Show.
-            SetToolShowMode(Mode != ToolShowMode.Show ? ToolShowMode.Show : ToolShowMode.InvisibleEditItemOnly);
+            SetToolShowMode(Mode != ToolShowMode.Show ? ToolShowMode.Show : ToolShowMode.Hide);
         }
     }
 }

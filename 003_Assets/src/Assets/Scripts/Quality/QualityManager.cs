@@ -85,9 +85,7 @@ namespace Assets.Scripts.Quality
                     break;
             }
 
-            // Takes the requested type, not currentType, so an unknown type still passes its own
-            // number here even though currentType became Medium.
-            QualitySettings.SetQualityLevel((int)type);
+            QualitySettings.SetQualityLevel((int)currentType);
         }
 
         // 品質を一段階下げられたときはtrueを返す
