@@ -10,7 +10,7 @@ namespace Viewer.Tests
     [Collection("Viewer")]
     public class HelpTests
     {
-        // The help button opens Prefabs/Help; next and previous page through it; on the last page the step button reads 閉じる and closes it.
+        // The help button opens Prefabs/Help; its next and previous buttons page through it; on the last page the step button reads 閉じる and closes it.
         [Fact]
         public void ButtonOpensPagesAndStepButtonCloses()
         {
@@ -29,20 +29,20 @@ namespace Viewer.Tests
                 var prev = help.GetComponentInChildren<PrevPageButton>();
                 var pages = help.GetComponentInChildren<Assets.Scripts.Lib.PageScrollRect>();
 
-                next.OnClick();
+                next.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(1, pages.TargetPage);
                 Assert.Equal("閉じる", step.text);
                 Assert.False(next.GetComponent<Button>().interactable);
-                prev.OnClick();
+                prev.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(0, pages.TargetPage);
                 Assert.Equal("次へ", step.text);
                 Assert.False(prev.GetComponent<Button>().interactable);
 
-                help.OnStepButtonClick();
+                step.GetComponentInParent<Button>().onClick.Invoke();
                 Assert.Equal(1, pages.TargetPage);
                 Frames(30);
                 Assert.Equal(1f, pages.normalizedPosition.x, 2);
-                help.OnStepButtonClick();
+                step.GetComponentInParent<Button>().onClick.Invoke();
                 Assert.False(HelpManager.IsWindowShow);
                 Frames(1);
                 Assert.True(help == null);

@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.Core.UIComponent;
 using Assets.Scripts.Platform.Storage;
 using Assets.Scripts.Quality;
 using UnityEngine;
@@ -21,7 +20,7 @@ namespace Viewer.Tests
         internal static void AnswerLowMemoryDialog(ViewerWorld world)
         {
             Assert.Equal("Low Memory Dialog", world.Dialog?.name);
-            world.Dialog.GetComponent<CommonDialog>().OnPositiveAction();
+            world.Press();
         }
 
         // Low memory lowers the quality one step with the alert; at the lowest it cancels a running load, else it clears the
@@ -57,7 +56,13 @@ namespace Viewer.Tests
                 Assert.False(world.Main.IsReadySceneData);
                 AnswerLowMemoryDialog(world);
             }
-            finally { QualityManager.SetQuality(QualityManager.QualityType.High); QualityManager.currentType = QualityManager.QualityType.None; System.IO.File.Delete(house); }
+            finally
+            {
+                QualityManager.SetQuality(QualityManager.QualityType.High);
+                QualityManager.currentType = QualityManager.QualityType.None;
+                Frames(10); // the cancelled loads end (and close the stored file) on the next frames, as in the player
+                System.IO.File.Delete(house);
+            }
         }
     }
 }

@@ -23,13 +23,13 @@ namespace Viewer.Tests
                 var dialog = world.Dialog.GetComponent<CommonDialog>();
                 Assert.Equal("Terminate Dialog", dialog.name);
                 Assert.Equal("アプリケーションを終了しますか？", dialog.message.text);
-                dialog.OnNegativeAction();
+                world.Press(false);
                 Assert.True(dialog == null || !dialog.gameObject.activeSelf);
                 Assert.False(SmallToolsKit.TakeQuitRequest());
 
                 button.OnClick();
                 dialog = world.Dialog.GetComponent<CommonDialog>();
-                dialog.OnPositiveAction();
+                world.Press();
                 Assert.False(dialog.rightButton.interactable || dialog.leftButton.interactable);
                 Assert.True(SmallToolsKit.TakeQuitRequest());
             }
