@@ -48,7 +48,7 @@ namespace Viewer.Tests
                 Frames(2);
                 Assert.Equal((1, 1), (down, up));
 
-                var gyro = SmallToolsKit.One<GyroSencor>("Main Camera");
+                var gyro = SmallToolsKit.One<GyroSencor>("GyroSencor");
                 Input.gyro.attitude = Quaternion.identity;
                 gyro.StatusChange(true);
                 Assert.True(Input.gyro.enabled);
@@ -62,7 +62,7 @@ namespace Viewer.Tests
             {
                 Input.axes.Clear();
                 Input.gyro.attitude = Quaternion.identity;
-                SmallToolsKit.One<GyroSencor>("Main Camera").StatusChange(false);
+                SmallToolsKit.One<GyroSencor>("GyroSencor").StatusChange(false);
                 Object.Destroy(root);
             }
         }

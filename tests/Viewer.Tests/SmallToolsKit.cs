@@ -27,7 +27,7 @@ namespace Viewer.Tests
         public static ConfigWindow Config()
         {
             var cw = ConfigWindow.Instance;
-            One<GyroSencor>("Main Camera");
+            One<GyroSencor>("GyroSencor");
             One<BaseField>("BaseField");
             if (!cw.GetComponent<Canvas>()) cw.gameObject.AddComponent<Canvas>();
             void Fill(string f, Func<object> make) { var v = Get(cw, f); if (v == null || v is Slider s && s.fillRect == null) Set(cw, f, make()); }
