@@ -71,7 +71,7 @@ namespace Assets.Scripts.CircleMove
             else // 最大角度を超えた場合
             {
                 // 今まで回転しなかったことにして
-                MainCameraUserInput.OutwardRotate(_RotateSum + 360, 0);
+                MainCameraUserInput.OutwardRotate(rotate - (_RotateSum + 360), 0);
                 // 処理を終了する
                 End();
             }
