@@ -46,8 +46,7 @@ namespace Viewer.Tests
                     var slot = new GameObject("Slot" + i, typeof(RectTransform), typeof(RawImage), typeof(Button));
                     slot.transform.SetParent(s.transform, false);
                     var image = slot.AddComponent<ThumbnailImage>();
-                    Child<TextMeshProUGUI>(image);
-                    Set(image, "_Text", slot.GetComponentInChildren<TextMeshProUGUI>(true));
+                    Set(image, "_Text", Child<TextMeshProUGUI>(image));
                     slot.GetComponent<Button>().onClick.AddListener(image.MoveMainCameraToThumbnailView);
                 }
             }, typeof(RectTransform)).transform;
