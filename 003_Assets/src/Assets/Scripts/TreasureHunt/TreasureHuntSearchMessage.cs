@@ -99,6 +99,7 @@ namespace Assets.Scripts.TreasureHunt
             switch (e.Type)
             {
                 case TreasureObjectManager.UpdateTreasureFoundEventArgs.UpdateType.FoundNew:
+                case TreasureObjectManager.UpdateTreasureFoundEventArgs.UpdateType.Refound:
                     ShowMessage(e.Message);
 
                     // ゲームクリアしてないなら
