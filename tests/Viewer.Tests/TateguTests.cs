@@ -10,7 +10,7 @@ namespace Viewer.Tests
 {
     // Door/window actions: a tap on a part runs its tateguaction.json action (card "Door/window actions").
     [Collection("Viewer")]
-    public class TateguTests
+    public class TateguTests : System.IDisposable
     {
         const string Door = "1,0.5,0,2,0.5,0,2,2.5,0,1,2.5,0", Window = "4,1,0,5,1,0,5,2,0,4,2,0", Normals = "0,0,-1,0,0,-1,0,0,-1,0,0,-1";
         // The door turns a quarter about the vertical hinge at x = 1 m.
@@ -21,14 +21,20 @@ namespace Viewer.Tests
 
         readonly ViewerWorld world;
         readonly AudioSource opening, closing;
+        readonly GameObject madeSound;
         public TateguTests(ViewerWorld world)
         {
             this.world = world;
-            var sound = SoundManager.Instance ?? ViewerWorld.Make<SoundManager>("SoundManager", s =>
+            var sound = SoundManager.Instance;
+            if (sound == null)
             {
-                ViewerWorld.Set(s, "openingTategu", new AudioClip());
-                ViewerWorld.Set(s, "closingTategu", new AudioClip());
-            });
+                sound = ViewerWorld.Make<SoundManager>("SoundManager", s =>
+                {
+                    ViewerWorld.Set(s, "openingTategu", new AudioClip());
+                    ViewerWorld.Set(s, "closingTategu", new AudioClip());
+                });
+                madeSound = sound.gameObject;
+            }
             opening = (AudioSource)ViewerWorld.Get(sound, "forwardAudio");
             closing = (AudioSource)ViewerWorld.Get(sound, "rewindAudio");
             world.Errors.Clear();
@@ -39,15 +45,28 @@ namespace Viewer.Tests
 
         Vector3[] Vertices(string code) => world.Main.SceneData.codeGameObjectDic[code].GetComponent<MeshFilter>().mesh.vertices;
 
-        // The main camera (made once, shared with other jobs' tests).
+        public void Dispose()
+        {
+            if (madeSound) Object.Destroy(madeSound);
+            DropCamera();
+        }
+
+        // The main camera: the one the world has, or one made here and dropped after the test (DropCamera), so other jobs' tests can make theirs.
+        static GameObject madeCamera;
         internal static Camera MainCamera()
         {
             if (Assets.Scripts.MainCamera.Instance != null) return Camera.main;
-            var go = new GameObject("Main Camera") { tag = "MainCamera" };
+            var go = madeCamera = new GameObject("Main Camera") { tag = "MainCamera" };
             go.AddComponent<Camera>();
             go.AddComponent<SmoothMove>();
             go.AddComponent<MainCamera>();
             return go.GetComponent<Camera>();
+        }
+        internal static void DropCamera()
+        {
+            if (madeCamera) Object.Destroy(madeCamera);
+            madeCamera = null;
+            ViewerWorld.Frames(1);
         }
 
         // A tap at the screen's centre with the camera at eye looking at the point (UserInputController's gesture, as TouchScript raises it).

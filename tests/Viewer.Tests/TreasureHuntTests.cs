@@ -14,7 +14,7 @@ namespace Viewer.Tests
 {
     // The treasure hunt on a loaded house (card "Treasure hunt"); its objects are made once per process, as its scene holds them.
     [Collection("Viewer")]
-    public class TreasureHuntTests
+    public class TreasureHuntTests : IDisposable
     {
         // Floor 1 (base 0.5): one chest inside its outline, one outside (placed on the ground); floor 2 (base 3.3): one chest.
         const string Hunt = "{\"floors\":[{\"floor_id\":1,\"treasures\":[{\"pos\":[2,3],\"height\":0.3,\"message\":\"一つ目\"},{\"pos\":[10,10],\"height\":0.2,\"message\":\"庭\"}]},"
@@ -38,6 +38,7 @@ namespace Viewer.Tests
             if (hunt.IsRunning()) { hunt.Exit(); ViewerWorld.Frames(2); }  // after a failed test
             world.Errors.Clear();
         }
+        public void Dispose() => TateguTests.DropCamera();
 
         static GameObject Child(string name, GameObject parent, bool active = true, params Type[] types)
         {
@@ -49,7 +50,6 @@ namespace Viewer.Tests
 
         static void Build()
         {
-            TateguTests.MainCamera();
             ViewerWorld.Make<TreasureHuntCommonData>("TreasureHuntCommonData");
             var audio = ViewerWorld.Make<TreasureHuntAudio>("TreasureHuntAudio", a =>
             {
@@ -109,6 +109,7 @@ namespace Viewer.Tests
         // Loads the house, runs the hunt (its title screen) and presses start.
         TreasureObject[] StartHunt(HouseData house)
         {
+            TateguTests.MainCamera();
             Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors));
             toolMode = ToolShowModeManager.Instance.Mode;
             hunt.Run();
