@@ -15,7 +15,7 @@ namespace Viewer.Tests
 {
     // Issue 9: colour change, colour coordinate, material mode, room lights, translucent house, each from its button or input handler.
     [Collection("Viewer")]
-    public class ColourAndMaterialTests
+    public class ColourAndMaterialTests : IDisposable
     {
         const string VP = "\"view_point\":{\"position\":[3,1.5,14],\"to\":[3,1.5,2.5],\"up\":[0,1,0],\"aori\":false,\"viewing_angle\":60}";
         static string Colour(string maker, string name, string tex, int mat, string uvs = "") =>
@@ -25,23 +25,23 @@ namespace Viewer.Tests
         static readonly string WallPattern = Pattern("外壁色", "W1", Colour("A社", "白", "", 10001), Colour("A社", "木目", "wood.png", 10002, "{\"code\":\"W1\",\"uvs\":[0,0,2,0,2,2,0,2]}"));
         static readonly string TwoPatterns = "{\"colorchanges\":[" + WallPattern + "," +
             Pattern("床色", "F1", Colour("B社", "ベージュ", "", 10003), Colour("B社", "外壁", "", 10001), Colour("B社", "木", "wood.png", 10002)) + "]}";
-        static string Scheme(string name, string side, string part, int mat, string tex, string code, int uv) =>
-            $"{{\"name\":\"{name}\",\"side\":\"{side}\",\"buzai_color_table\":[{{\"base_material\":{mat},\"name\":\"{part}\",\"texture_url\":\"{tex}\",\"target_codes\":[" +
-            (code == null ? "" : $"{{\"code\":\"{code}\",\"uvs\":[0,0,{uv},0,{uv},{uv},0,{uv}]}}") + "]}]}";
+        static string Scheme(string name, string side, string part, int mat, string code, int uv) =>
+            $"{{\"name\":\"{name}\",\"side\":\"{side}\",\"buzai_color_table\":[{{\"base_material\":{mat},\"name\":\"{part}\",\"texture_url\":\"\",\"target_codes\":[" +
+            $"{{\"code\":\"{code}\",\"uvs\":[0,0,{uv},0,{uv},{uv},0,{uv}]}}]}}]}}";
         static readonly string Natural = "{\"version\":1,\"coordinates\":[{\"name\":\"ナチュラル\",\"side\":\"outside\",\"buzai_color_table\":[" +
             "{\"base_material\":10003,\"name\":\"外壁\",\"texture_url\":\"\",\"target_codes\":[{\"code\":\"W1\",\"uvs\":[0,0,3,0,3,3,0,3]}]}," +
             "{\"base_material\":10002,\"name\":\"1F床\",\"texture_url\":\"wood.png\",\"target_codes\":[]}]}]}";
 
         readonly ViewerWorld world;
         public ColourAndMaterialTests(ViewerWorld world) { this.world = world; }
+        public void Dispose() => Assert.Empty(world.Errors);  // nothing the viewer logged as an error while the job ran
 
         // The kit's house plus a glass pane (G1) and a billboard.
         static HouseData House() => new HouseData()
             .With("model.json", "{\"name\":\"House\",\"component\":[],\"light\":{\"point_light\":[" + HouseData.PointLight("PL1", 2.3) + "," + HouseData.PointLight("PL2", 5.2) +
                 "],\"spot_light\":[]},\"billboard\":[{\"name\":\"木\",\"width\":2,\"height\":3,\"position\":[8,0,2],\"texture_url\":\"\",\"white_mask_url\":\"\"}]}")
-            .With("components.json", Lines(new HouseData()) + "\n" + HouseData.Component("3D立体(窓)",
+            .With("components.json", System.Text.Encoding.UTF8.GetString(new HouseData().Entries["components.json"]) + "\n" + HouseData.Component("3D立体(窓)",
                 HouseData.Part("窓", "", 10001, HouseData.MeshPart("窓", "G1", (int)BuzaiType.ガラス, "1,1,-0.1,2,1,-0.1,2,2,-0.1,1,2,-0.1", "0,0,-1,0,0,-1,0,0,-1,0,0,-1"))));
-        static string Lines(HouseData h) => System.Text.Encoding.UTF8.GetString(h.Entries["components.json"]);
 
         void Load(HouseData house) { world.Errors.Clear(); Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors)); Frames(10); }
         SceneData Data => world.Main.SceneData;
@@ -50,7 +50,7 @@ namespace Viewer.Tests
         static Vector2[] Uv(GameObject go) => go.GetComponent<MeshFilter>().mesh.uv;
         static Vector2[] Square(float s) => new[] { new Vector2(0, 0), new Vector2(s, 0), new Vector2(s, s), new Vector2(0, s) };
         Material Own(string code) { var p = Data.parts.items.First(i => i.mesh_part.Any(m => m.code == code)); return Data.partMaterialDic[new SceneData.PartMaterialDicKey(p.base_material, p.texture_url, p.BuzaiType)]; }
-        static Text Popup => (Text)((GameObject)Get(MessagePopup.Instance, "NormalAnimation")).GetComponent<Text>();
+        static Text Popup => Field(MessagePopup.Instance, "NormalAnimation").GetComponent<Text>();
         static GameObject Field(object o, string f) => (GameObject)Get(o, f);
 
         // The scene's buttons, made once for the process (their handlers stay on static events).
@@ -145,8 +145,8 @@ namespace Viewer.Tests
         [Fact]
         public void ColourCoordinateInsideAndOutside()
         {
-            Load(House().With("coordinate.json", "{\"version\":2,\"coordinates\":[" + Scheme("外観A", "outside", "外壁", 10003, "", "W1", 3) + "," +
-                Scheme("内装A", "inside", "1F床", 10001, "", "F1", 2) + "]}"));
+            Load(House().With("coordinate.json", "{\"version\":2,\"coordinates\":[" + Scheme("外観A", "outside", "外壁", 10003, "W1", 3) + "," +
+                Scheme("内装A", "inside", "1F床", 10001, "F1", 2) + "]}"));
             CoordinateButton.OnClick();
             Assert.True(Field(ColorCoordinate.Instance, "colorCoordinateToolNaigaiButton").activeSelf);
             Assert.False(Field(ColorCoordinate.Instance, "colorCoordinateToolButton").activeSelf);
@@ -217,10 +217,13 @@ namespace Viewer.Tests
         public void TranslucentHouseWhileTheCameraIsDragged()
         {
             Load(House());
-            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };  // the drag asks whether the camera is inside
             var photo = new GameObject("photo").AddComponent<Image>();
             photo.sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-            var wall = Make<PhotoWallOperation>("PhotoWall", p => { Set(p, "photo", photo); Set(p, "BackgroundCamera", new GameObject("bg", typeof(Camera)).GetComponent<Camera>()); });
+            var background = new GameObject("Background Camera", typeof(Camera)).GetComponent<Camera>();
+            photo.transform.SetParent(camera.transform);
+            background.transform.SetParent(camera.transform);
+            var wall = Make<PhotoWallOperation>("PhotoWall", p => { Set(p, "photo", photo); Set(p, "BackgroundCamera", background); });
             try
             {
                 var board = Data.billboards.items[0].gameObject.GetComponentInChildren<MeshRenderer>();
