@@ -36,10 +36,10 @@ namespace Viewer.Tests
         public ColourAndMaterialTests(ViewerWorld world) { this.world = world; }
         public void Dispose() => Assert.Empty(world.Errors);  // nothing the viewer logged as an error while the job ran
 
-        // The kit's house plus a glass pane (G1) and a billboard.
+        // The kit's house plus a spot light, a glass pane (G1) and a billboard.
         static HouseData House() => new HouseData()
             .With("model.json", "{\"name\":\"House\",\"component\":[],\"light\":{\"point_light\":[" + HouseData.PointLight("PL1", 2.3) + "," + HouseData.PointLight("PL2", 5.2) +
-                "],\"spot_light\":[]},\"billboard\":[{\"name\":\"木\",\"width\":2,\"height\":3,\"position\":[8,0,2],\"texture_url\":\"\",\"white_mask_url\":\"\"}]}")
+                "],\"spot_light\":[{\"name\":\"SL1\",\"article_name\":\"SP\",\"intensity\":3,\"color\":\"#FFFFFF\",\"shadow_mode\":true,\"spot_angle\":40,\"position\":[3,2.5,2],\"to\":[3,0.5,2]}]},\"billboard\":[{\"name\":\"木\",\"width\":2,\"height\":3,\"position\":[8,0,2],\"texture_url\":\"\",\"white_mask_url\":\"\"}]}")
             .With("components.json", System.Text.Encoding.UTF8.GetString(new HouseData().Entries["components.json"]) + "\n" + HouseData.Component("3D立体(窓)",
                 HouseData.Part("窓", "", 10001, HouseData.MeshPart("窓", "G1", (int)BuzaiType.ガラス, "1,1,-0.1,2,1,-0.1,2,2,-0.1,1,2,-0.1", "0,0,-1,0,0,-1,0,0,-1,0,0,-1"))));
 
@@ -196,7 +196,7 @@ namespace Viewer.Tests
         public void RoomLightsOneAFrameAndOffAtOnce()
         {
             Load(House());
-            var lights = Data.scene.light.point_light.Select(p => p.gameObject).ToArray();
+            var lights = Data.scene.light.point_light.Select(p => p.gameObject).Concat(Data.scene.light.spot_light.Select(p => p.gameObject)).ToArray();
             var slider = (Slider)Get(Assets.Scripts.Config.ConfigWindow.Instance, "lightSlider");
             Assert.All(lights, l => Assert.False(l.activeSelf));
             LightButton.OnClick();
@@ -204,9 +204,12 @@ namespace Viewer.Tests
             Assert.True(Data.IsLightOn);
             Assert.Equal(Selected, LightButton.GetComponent<Image>().color);
             Assert.Equal(1, slider.value);
-            Assert.Equal(new[] { true, false }, lights.Select(l => l.activeSelf));
+            Assert.Equal(new[] { true, false, false }, lights.Select(l => l.activeSelf));
             Frames(1);
-            Assert.Equal(new[] { true, true }, lights.Select(l => l.activeSelf));
+            Assert.Equal(new[] { true, true, false }, lights.Select(l => l.activeSelf));
+            Frames(1);
+            Assert.Equal(new[] { true, true, true }, lights.Select(l => l.activeSelf));
+            Assert.Equal(1.5f, lights[2].GetComponent<UnityEngine.Light>().intensity);
             LightButton.OnClick();
             Assert.False(Data.IsLightOn);
             Assert.Equal(0, slider.value);
