@@ -312,7 +312,7 @@ namespace QRCode.QRCodeReaderUI
 			else
 			{
 				qrcode.GetComponent<RawImage>().texture = null;
-				qrcode.GetComponentInChildren<Text>().text = null;
+				qrcode.GetComponentInChildren<Text>(true).text = null;
 			}
 
 			photoGaleryButton.gameObject.SetActive(state.photo_button);
@@ -937,7 +937,7 @@ namespace QRCode.QRCodeReaderUI
 			{
 				qrcode.SetActive(false);
 				qrcode.GetComponent<RawImage>().texture = null;
-				qrcode.GetComponentInChildren<Text>().text = null;
+				qrcode.GetComponentInChildren<Text>(true).text = null;
 			}
 		}
 

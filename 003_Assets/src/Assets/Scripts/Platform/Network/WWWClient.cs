@@ -165,8 +165,7 @@ namespace Assets.Scripts.Platform.Network
                         Logging.Debug("Download Data Size = " + size.ToString());
 
                         // Example: availableSize 10000000 and size 12000000 fail with 900. Close
-                        // only clears the callbacks, so the completion handler still starts the
-                        // download.
+                        // clears the callbacks, so the completion handler starts no download.
                         if (availableSize < size)
                         {
                             Logging.Error("Avairable Memory Size is not enough to download.");
@@ -190,6 +189,7 @@ namespace Assets.Scripts.Platform.Network
                     },
                     () =>
                     {
+                        if (this.onGetRespReceived == null) return;
                         Logging.Debug("GET Sequence : Start Content Download.");
 
                         // The content download is started only from the size query's completion,

@@ -313,7 +313,9 @@ namespace Assets.Scripts.Platform.Storage
             {
                 return MemoryMappedFile.CreateNew(SharedMemoryName, capacity);
             }
-            return MemoryMappedFile.CreateFromFile("/dev/shm/" + SharedMemoryName, FileMode.Create, null, capacity);
+            // Made anew and zeroed each time: Mono's FileMode.Create on a file left from an earlier dialog truncates it to 0 bytes.
+            File.Delete("/dev/shm/" + SharedMemoryName);
+            return MemoryMappedFile.CreateFromFile("/dev/shm/" + SharedMemoryName, FileMode.CreateNew, null, capacity);
         }
 
         /// <summary>

@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+
+
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Assets.Scripts;
+using Assets.Scripts.Core.UIComponent;
+using Assets.Scripts.PhotoWall;
+using Assets.Scripts.Platform.Storage;
+using UnityEngine;
+using UnityEngine.UI;
+using static Viewer.Tests.ViewerWorld;
+
+namespace Viewer.Tests
+{
+    // Extends the kit for the jobs at the viewer's edge (issue 12): waiting on real time, dialogs, the file-access helper's dialog.
+    static class Edge
+    {
+        // Runs frames until the condition holds or the seconds are spent (HTTP and the helper take real time).
+        public static bool Wait(Func<bool> done, double seconds = 30)
+        {
+            for (var sw = Stopwatch.StartNew(); sw.Elapsed.TotalSeconds < seconds; Thread.Sleep(5)) { if (done()) return true; Frames(1); }
+            return done();
+        }
+
+        // The open CommonDialog whose object has this name (the scripts name their dialogs), or null.
+        public static CommonDialog Dialog(string name) => GameObject.Find(name)?.GetComponent<CommonDialog>();
+
+        public static string Jpeg(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "photo_" + Guid.NewGuid().ToString("N") + ".jpg");
+            using (var bmp = new System.Drawing.Bitmap(width, height))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.SkyBlue);
+                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            return path;
+        }
+
+        // The helper's dialog that the viewer started, found by title while frames run
+        // (shared/mono-notes.md: no window manager; the File name box is ~300 px from the left, 49 px above the bottom).
+        public static int[] HelperWindow(string title, double seconds = 30)
+        {
+            int[] box = null;
+            Wait(() =>
+            {
+                foreach (var id in Xdotool("search --onlyvisible --name \"\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (Xdotool("getwindowname " + id).Trim() != title) continue;
+                    var g = Xdotool("getwindowgeometry --shell " + id).Split('\n').Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => l.Split('=')[1].Trim());
+                    box = new[] { "X", "Y", "WIDTH", "HEIGHT" }.Select(k => int.Parse(g[k])).ToArray();
+                    return true;
+                }
+                Thread.Sleep(200);
+                return false;
+            }, seconds);
+            return box;
+        }
+
+        public static void EnterFileName(int[] box, string path)
+        {
+            Xdotool($"mousemove {box[0] + 300} {box[1] + box[3] - 49} click 1");
+            Thread.Sleep(300);
+            Xdotool("type --delay 20 \"" + path + "\"");
+            Xdotool("key Return");
+        }
+
+        public static void CancelDialog() => Xdotool("key Escape");
+
+        static string Xdotool(string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+            {
+                var output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
+            }
+        }
+    }
+
+    // The photo wall's part of the scene (card "Photo wall and background photo"), made fresh for each test and destroyed after.
+    sealed class PhotoScene : IDisposable
+    {
+        public readonly Camera BackgroundCamera;
+        public readonly GameObject OptionButton = new GameObject("OptionButton"), EditToolButtons = new GameObject("EditToolButtons"), Canvas;
+        public readonly Image Photo;
+        public readonly PhotoWallOperation Operation;
+        public readonly PhotoWallButton WallButton;
+        public readonly PhotoEditButton EditButton;
+        public readonly BackgroundEditReset Reset;
+        public readonly Button PhotoButton;
+
+        public PhotoScene()
+        {
+            if (MainCamera.Instance == null) Make<MainCamera>("Main Camera", m => m.gameObject.tag = "MainCamera", typeof(Camera));
+            if (BaseField.Instance == null) Make<BaseField>("BaseField");
+            BaseField.Instance.StatusChange(true);
+            BackgroundCamera = new GameObject("BackgroundCamera").AddComponent<Camera>();
+            Canvas = new GameObject("BackgroundCanvas", typeof(Canvas));
+            var photo = new GameObject("Photo", typeof(RectTransform), typeof(Image));
+            photo.SetActive(false);
+            photo.transform.SetParent(Canvas.transform, false);
+            photo.transform.position = new Vector3(0, 0, 10);
+            foreach (var t in new[] { typeof(BackgroundImageChange), typeof(ImageRestting), typeof(ImageExpansion), typeof(ImageRotation), typeof(ImageTranslation) }) photo.AddComponent(t);
+            Set(photo.GetComponent<ImageRotation>(), "BackgroundCam", BackgroundCamera);
+            Set(photo.GetComponent<ImageTranslation>(), "BackgroundCam", BackgroundCamera);
+            photo.SetActive(true);
+            Photo = photo.GetComponent<Image>();
+            var wallButton = new GameObject("PhotoWallButton", typeof(Image), typeof(Button));
+            wallButton.SetActive(false);
+            WallButton = wallButton.AddComponent<PhotoWallButton>();
+            Operation = Make<PhotoWallOperation>("PhotoWallOperation", o =>
+            {
+                Set(o, "BackgroundCamera", BackgroundCamera); Set(o, "BackgroundButton", wallButton.GetComponent<Button>());
+                Set(o, "optionButton", OptionButton); Set(o, "EditToolButtons", EditToolButtons); Set(o, "photo", Photo);
+            });
+            wallButton.SetActive(true);
+            var paramField = new GameObject("ParamField");
+            paramField.SetActive(false);
+            var op = paramField.AddComponent<ParamFieldOperation>();
+            Set(op, "PhotoWallImage", Photo);
+            foreach (var f in new[] { "PhotoWallPXparam", "PhotoWallPYparam", "PhotoWallRparam", "PhotoWallSparam" }) Set(op, f, new GameObject(f).AddComponent<Text>());
+            EditButton = Make<PhotoEditButton>("PhotoEditButton", b => Set(b, "ParamField", paramField), typeof(Image));
+            Reset = Make<BackgroundEditReset>("BackgroundEditReset");
+            PhotoButton = new GameObject("PhotoButton").AddComponent<Button>();
+            PhotoButton.onClick.AddListener(FileAccessForWin.Instance.SelectFilePic);
+            Frames(2);
+        }
+
+        public void Dispose()
+        {
+            if (Operation.isOn) WallButton.OnClick();
+            foreach (var o in new UnityEngine.Object[] { BackgroundCamera.gameObject, OptionButton, EditToolButtons, Canvas, WallButton.gameObject, Operation.gameObject,
+                EditButton.gameObject, (GameObject)Get(EditButton, "ParamField"), Reset.gameObject, PhotoButton.gameObject }) UnityEngine.Object.Destroy(o);
+            BaseField.Instance.StatusChange(true);
+            MainCamera.Instance.Camera.clearFlags = CameraClearFlags.Skybox;
+            Frames(1);
+        }
+    }
+}
