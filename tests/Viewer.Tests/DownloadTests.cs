@@ -90,7 +90,7 @@ namespace Viewer.Tests
             CommonDialog dialog = null;
             Assert.True(Edge.Wait(() => (dialog = Edge.Dialog("Sample Data Dialog") ?? Edge.Dialog("QR Code Dialog")) != null));
             var text = dialog.message.text;
-            dialog.OnPositiveAction();
+            dialog.rightButton.onClick.Invoke();
             if (Get(QRCodeReaderIF.Instance, "reader") is GameObject reader && reader)
                 reader.GetComponent<Assets.Scripts.QRCode.QRCodeReaderUI.QRCodeReader>().OnCancelButtonClicked();
             Frames(2);

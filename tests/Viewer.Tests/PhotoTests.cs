@@ -76,7 +76,9 @@ namespace Viewer.Tests
             Assert.False(scene.Photo.gameObject.activeSelf);
             scene.WallButton.OnClick();
 
-            scene.Photo.GetComponent<BackgroundImageChange>().SpriteFromFile(Edge.Jpeg(200, 400));
+            var file = Edge.Jpeg(200, 400);
+            scene.Photo.GetComponent<BackgroundImageChange>().SpriteFromFile(file);
+            File.Delete(file);
             var k = K(200, 400);
             var t = scene.Photo.transform;
             var expansion = ImageExpansion.Instance;
@@ -106,12 +108,12 @@ namespace Viewer.Tests
             scene.Reset.OnClick();
             var dialog = Edge.Dialog("Photo Edit Reset");
             Assert.Equal("背景を最初の状態に戻しますか？", dialog.message.text);
-            dialog.OnNegativeAction();
+            dialog.leftButton.onClick.Invoke();
             Frames(1);
             Assert.Null(Edge.Dialog("Photo Edit Reset"));
             Assert.Equal(k * 0.01f, t.localScale.x, 4);
             scene.Reset.OnClick();
-            Edge.Dialog("Photo Edit Reset").OnPositiveAction();
+            Edge.Dialog("Photo Edit Reset").rightButton.onClick.Invoke();
             Frames(1);
             Assert.Null(Edge.Dialog("Photo Edit Reset"));
             Assert.Equal(new Vector3(k, k, 1), t.localScale);

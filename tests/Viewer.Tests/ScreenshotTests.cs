@@ -34,7 +34,7 @@ namespace Viewer.Tests
             Assert.Null(record.recordCamera.targetTexture);
             Assert.Null(record.backgroundCamera.targetTexture);
             Assert.False(ExAppBackground.Instance.GetComponent<UnityEngine.UI.Image>().enabled);
-            Edge.Dialog("Screen Capture Dialog").OnPositiveAction();
+            Edge.Dialog("Screen Capture Dialog").rightButton.onClick.Invoke();
 
             // Cancel: no file, no dialog.
             File.Delete(path);
