@@ -4,6 +4,7 @@ using Assets.Scripts;
 using Assets.Scripts.ColorArrangement;
 using Assets.Scripts.Core;
 using Assets.Scripts.Core.StructData;
+using Assets.Scripts.Core.Utils;
 using Assets.Scripts.PhotoWall;
 using Assets.Scripts.SceneLight;
 using UnityEngine;
@@ -245,7 +246,12 @@ namespace Viewer.Tests
                 Assert.Same(boardOwn, board.sharedMaterial);
                 Assert.Equal(1f, boardOwn.color.a);
             }
-            finally { UnityEngine.Object.DestroyImmediate(wall.gameObject); UnityEngine.Object.DestroyImmediate(camera); }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(wall.gameObject);
+                UnityEngine.Object.DestroyImmediate(camera);
+                typeof(SingletonMonoBehaviour<PhotoWallOperation>).GetProperty("Instance").SetValue(null, null);  // later loads must not reach it
+            }
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using Assets.Scripts;
 using Assets.Scripts.Core.UIComponent;
+using Assets.Scripts.Core.Utils;
 using Assets.Scripts.PhotoWall;
 using Assets.Scripts.Platform.Storage;
 using UnityEngine;
@@ -134,6 +135,9 @@ namespace Viewer.Tests
             if (Operation.isOn) WallButton.OnClick();
             foreach (var o in new UnityEngine.Object[] { BackgroundCamera.gameObject, OptionButton, EditToolButtons, Canvas, WallButton.gameObject, Operation.gameObject,
                 EditButton.gameObject, (GameObject)Get(EditButton, "ParamField"), Reset.gameObject, PhotoButton.gameObject }) UnityEngine.Object.Destroy(o);
+            // The scene's singletons go with it, as when a Unity scene unloads: later loads must not reach the destroyed ones.
+            foreach (var c in new Component[] { Operation, EditButton })
+                typeof(SingletonMonoBehaviour<>).MakeGenericType(c.GetType()).GetProperty("Instance").SetValue(null, null);
             BaseField.Instance.StatusChange(true);
             MainCamera.Instance.Camera.clearFlags = CameraClearFlags.Skybox;
             Frames(1);
