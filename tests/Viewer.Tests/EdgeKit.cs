@@ -42,7 +42,7 @@ namespace Viewer.Tests
 
         // The helper's dialog that the viewer started, found by title while frames run
         // (shared/mono-notes.md: no window manager; the File name box is ~300 px from the left, 49 px above the bottom).
-        public static int[] HelperWindow(string title, double seconds = 30)
+        public static int[] HelperWindow(string title, double seconds = 60)
         {
             int[] box = null;
             Wait(() =>

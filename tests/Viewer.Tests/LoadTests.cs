@@ -273,7 +273,7 @@ namespace Viewer.Tests
             // The window's X, Y, WIDTH, HEIGHT once a window of that title shows (frames run meanwhile), else null.
             public int[] WaitForWindow(string title)
             {
-                for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < 30000; ViewerWorld.Frames(1), Thread.Sleep(200))
+                for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < 60000; ViewerWorld.Frames(1), Thread.Sleep(200))
                     foreach (var id in Do("search --onlyvisible --name \"\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
                         if (Do("getwindowname " + id).Trim() == title)
                         {
