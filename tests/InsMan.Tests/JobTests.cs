@@ -16,7 +16,8 @@ namespace InsMan.Tests
     public class JobTests : Sandbox
     {
         const ProductShape Viewer = ProductShape.smartviewer;
-        const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\A's Smart Viewer";
+        static readonly string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + Config.GetProductName(Viewer);
+        static readonly string ViewerExe = Config.GetProductName(Viewer) + ".exe";
 
         // The product CpuProductList.buttonStart_ClickAsync installs.
         InstallProduct Product(string ver) => new InstallProduct
@@ -92,7 +93,7 @@ namespace InsMan.Tests
         public void UninstallRemovesWhatTheInstallRecorded()
         {
             RecordInstall(Config.GetInstallerVer());
-            Config.RegAppPaths("A's Smart Viewer.exe", Path.Combine(Dir, "A's Smart Viewer.exe"));
+            Config.RegAppPaths(ViewerExe, Path.Combine(Dir, ViewerExe));
             var ini = Path.Combine(Dir, "c_installer.ini");
             Assert.True(System.IO.File.Exists(ini));
             Assert.Equal("repair", Mode());
@@ -103,10 +104,10 @@ namespace InsMan.Tests
             Config.UnregInstallTargetDir(Viewer);
             Config.DeleteInstalledProductInfo(installDir, new InstallProduct { ProductIdShape = Viewer });
             Config.DeleteInstallerData(installDir, Viewer);
-            Config.UnRegAppPaths("A's Smart Viewer.exe");
+            Config.UnRegAppPaths(ViewerExe);
 
             Assert.Null(Registry.LocalMachine.OpenSubKey(UninstallKey));
-            Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\A's Smart Viewer.exe"));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + ViewerExe));
             Assert.False(Config.ReadInstallTargetDir(out _, Viewer));
             Config.LoadInstalledProductInfo(out var left, Dir, Viewer, true);
             Assert.Empty(left);
