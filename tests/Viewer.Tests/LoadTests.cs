@@ -80,31 +80,28 @@ namespace Viewer.Tests
         }
 
         // Way 3: the Reload Dialog's "no" opens the file dialog of the real helper (WinFileAccess.exe --select --sv beside this
-        // test), driven with xdotool on an X display of its own: a picked file is stored and loaded; a cancel reopens the Reload Dialog.
+        // test), driven with xdotool: a picked file is stored and loaded; a cancel reopens the Reload Dialog.
         [Fact]
         public void FileDialogThroughTheHelper()
         {
             var picked = House("Picked").Write();
             DataManager.StoreCADData(File.ReadAllBytes(House("Stored").Write()));
-            using (var x = new OwnDisplay())
-            {
-                OpenReloadDialog();
-                world.Press(false);
-                Assert.False(world.Dialog.activeSelf);
-                var box = x.WaitForWindow("3Dデータを選択してください");
-                Assert.NotNull(box);
-                x.Do($"mousemove {box[0] + 300} {box[1] + box[3] - 49} click 1"); Thread.Sleep(300);
-                x.Do($"type --delay 20 \"{picked}\""); x.Do("key Return");
-                Assert.True(x.Pump(() => world.Main.IsReadySceneData && SceneName() == "Picked"), string.Join("\n", world.Errors));
-                Assert.Equal(File.ReadAllBytes(picked), File.ReadAllBytes(DataManager.GetCADDataPath()));
+            OpenReloadDialog();
+            world.Press(false);
+            Assert.False(world.Dialog.activeSelf);
+            var box = Edge.HelperWindow("3Dデータを選択してください");
+            Assert.NotNull(box);
+            Edge.EnterFileName(box, picked);
+            Assert.True(Edge.Wait(() => world.Main.IsReadySceneData && SceneName() == "Picked"), string.Join("\n", world.Errors));
+            ViewerWorld.Frames(1);
+            Assert.Equal(File.ReadAllBytes(picked), File.ReadAllBytes(DataManager.GetCADDataPath()));
 
-                OpenReloadDialog();
-                world.Press(false);
-                Assert.NotNull(x.WaitForWindow("3Dデータを選択してください"));
-                x.Do("key Escape");
-                Assert.True(x.Pump(() => world.Dialog?.activeSelf == true));
-                Assert.Equal("Reload Dialog", world.Dialog.name);
-            }
+            OpenReloadDialog();
+            world.Press(false);
+            Assert.NotNull(Edge.HelperWindow("3Dデータを選択してください"));
+            Edge.CancelDialog();
+            Assert.True(Edge.Wait(() => world.Dialog?.activeSelf == true));
+            Assert.Equal("Reload Dialog", world.Dialog.name);
         }
 
         // The outcomes the code defines for bad input: not a zip, no app.json, no model.json → Load Error; OK closes it, tools shown.
@@ -242,53 +239,6 @@ namespace Viewer.Tests
             if (DeepLinkProvider.Instance == null) ViewerWorld.Make<DeepLinkProvider>("DeepLinkProvider");
             world.Main.ReadyToStart();
             Assert.Equal("Reload Dialog", world.Dialog?.name);
-        }
-
-        // An Xvfb display of this test's own (so no other test's dialog shares it), set as DISPLAY for the helper the viewer starts.
-        sealed class OwnDisplay : IDisposable
-        {
-            readonly Process server;
-            readonly string display, kept = Environment.GetEnvironmentVariable("DISPLAY");
-            public OwnDisplay()
-            {
-                server = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1280x1024x24") { UseShellExecute = false, RedirectStandardOutput = true });
-                display = ":" + server.StandardOutput.ReadLine().Trim();
-                Environment.SetEnvironmentVariable("DISPLAY", display);
-            }
-
-            public string Do(string args)
-            {
-                var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
-                info.EnvironmentVariables["DISPLAY"] = display;
-                using (var p = Process.Start(info)) { var output = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return output; }
-            }
-
-            // Frames, in real time (the helper is another process), until done or 30 s have passed.
-            public bool Pump(Func<bool> done, int ms = 30000)
-            {
-                for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(10)) { if (done()) { ViewerWorld.Frames(1); return true; } ViewerWorld.Frames(1); }
-                return false;
-            }
-
-            // The window's X, Y, WIDTH, HEIGHT once a window of that title shows (frames run meanwhile), else null.
-            public int[] WaitForWindow(string title)
-            {
-                for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < 60000; ViewerWorld.Frames(1), Thread.Sleep(200))
-                    foreach (var id in Do("search --onlyvisible --name \"\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
-                        if (Do("getwindowname " + id).Trim() == title)
-                        {
-                            var g = Do("getwindowgeometry --shell " + id).Split('\n').Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => l.Split('=')[1].Trim());
-                            return new[] { "X", "Y", "WIDTH", "HEIGHT" }.Select(k => int.Parse(g[k])).ToArray();
-                        }
-                return null;
-            }
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable("DISPLAY", kept);
-                Process.Start("kill", server.Id.ToString()).WaitForExit(); // TERM, so the server removes its lock and socket
-                server.WaitForExit(5000); server.Dispose();
-            }
         }
     }
 }
