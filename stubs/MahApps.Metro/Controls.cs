@@ -27,5 +27,5 @@ namespace MahApps.Metro.Controls
 // The installer only names this namespace in a using; a namespace exists in an assembly only through a type in it.
 namespace MahApps.Metro.Controls.Dialogs
 {
-    internal enum MessageDialogResult { Negative, Affirmative }
+    internal enum MessageDialogResult { }
 }

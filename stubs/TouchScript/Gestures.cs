@@ -1,4 +1,4 @@
-// Stands in for TouchScript's gestures (Gesture, TapGesture, PressGesture, the transform gestures). No touch device: the Tap/Press/Transform/EndTransform methods let a caller (a test) raise the events.
+// Stands in for TouchScript's gestures (Gesture, TapGesture, PressGesture, the transform gestures). No touch device: the Tap method lets a caller (a test) raise the event.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ namespace TouchScript.Gestures
 {
     public class Gesture : MonoBehaviour
     {
-        public enum GestureState { Idle, Began, Changed, Ended, Cancelled }
+        public enum GestureState { Began = 1, Changed, Ended, Cancelled }
         public GestureState State { get; private set; }
         public IList<Pointer> ActivePointers { get; private set; } = new Pointer[0];
         public int NumPointers => ActivePointers.Count;
@@ -35,7 +35,6 @@ namespace TouchScript.Gestures
     public class PressGesture : Gesture
     {
         public event EventHandler<EventArgs> Pressed;
-        public void Press(params Pointer[] pointers) => Raise(Pressed, GestureState.Ended, pointers);
     }
 }
 
@@ -43,28 +42,12 @@ namespace TouchScript.Gestures.TransformGestures
 {
     public class TransformGestureBase : Gesture
     {
-        [Flags] public enum TransformType { Translation = 1, Rotation = 2, Scaling = 4 }
-        // What the last update did.
-        public TransformType TransformMask { get; private set; }
-        public Vector3 DeltaPosition { get; private set; }
-        public float DeltaRotation { get; private set; }
+        [Flags] public enum TransformType { Translation = 1, Scaling = 4 }
+        public TransformType TransformMask { get; }
+        public Vector3 DeltaPosition { get; }
+        public float DeltaRotation { get; }
         public Vector3 RotationAxis { get; set; } = Vector3.forward;
         public event EventHandler<EventArgs> TransformStarted, Transformed, TransformCompleted;
-
-        // One update of a drag/pinch: the first of a gesture raises TransformStarted, every one Transformed.
-        public void Transform(IList<Pointer> pointers, TransformType mask, Vector3 deltaPosition, float deltaRotation = 0f)
-        {
-            var first = State != GestureState.Began && State != GestureState.Changed;
-            TransformMask = mask; DeltaPosition = deltaPosition; DeltaRotation = deltaRotation;
-            if (first) Raise(TransformStarted, GestureState.Began, pointers);
-            Raise(Transformed, GestureState.Changed, pointers);
-        }
-
-        public void EndTransform()
-        {
-            DeltaPosition = Vector3.zero; DeltaRotation = 0f;
-            Raise(TransformCompleted, GestureState.Ended, ActivePointers);
-        }
     }
 
     public class TransformGesture : TransformGestureBase { }

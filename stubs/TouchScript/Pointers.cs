@@ -11,7 +11,6 @@ namespace TouchScript
         public static TouchManager Instance { get; } = new TouchManager();
         public event EventHandler<PointerEventArgs> PointersPressed, PointersReleased;
         public void PressPointers(params Pointer[] pointers) => PointersPressed?.Invoke(this, new PointerEventArgs(pointers));
-        public void ReleasePointers(params Pointer[] pointers) => PointersReleased?.Invoke(this, new PointerEventArgs(pointers));
     }
 
     public class PointerEventArgs : EventArgs

@@ -37,9 +37,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Copy(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Copy(original, parent, false, true, position, rotation);
-        public static Object Instantiate(Object original) => Copy(original, null, false);
 
         static Object Copy(Object original, Transform parent, bool worldStays, bool place = false, Vector3 pos = default, Quaternion rot = default)
         {
@@ -75,7 +73,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types) : this(name, false)
         {
             Register();
@@ -182,7 +179,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
@@ -293,8 +289,6 @@ namespace UnityEngine
             PlayerLoop.Send(o, "Awake"); PlayerLoop.Send(o, "OnEnable");
             return o;
         }
-        public static ScriptableObject CreateInstance(Type type) => Create(type, null);
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]

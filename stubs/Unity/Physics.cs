@@ -29,8 +29,8 @@ namespace UnityEngine
     public struct Ray
     {
         Vector3 dir;
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Vector3 origin { get; }
+        public Vector3 direction => dir;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
         public Vector3 GetPoint(float distance) => origin + dir * distance;
     }
@@ -87,7 +87,6 @@ namespace UnityEngine
             hitInfo = new RaycastHit { collider = hits[0].c, distance = hits[0].d, point = ray.GetPoint(hits[0].d) };
             return true;
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(ray, out _, maxDistance, layerMask);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
     }
 

@@ -9,7 +9,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, PVRTC_RGBA4 = 33 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, PVRTC_RGBA4 = 33 }
 
     public class Texture : Object
     {
@@ -98,7 +98,6 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public RenderTexture(int width, int height, int depth) { Size(width, height); }
         public bool Create() => true;
-        public void Release() { }
     }
 
     public static class Graphics
@@ -157,7 +156,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
     public class Camera : Behaviour
     {
@@ -214,7 +213,7 @@ namespace UnityEngine
             }
         }
     }
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles = 0 }
 
     // As in Unity, the first read of mesh / material(s) gives the component its own copies.
     public class MeshFilter : Component
@@ -239,7 +238,7 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
 
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightShadows { None, Soft = 2 }
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
@@ -263,7 +262,7 @@ namespace UnityEngine
         public static Light sun { get; set; }
     }
 
-    public enum ShadowQuality { Disable, HardOnly, All }
+    public enum ShadowQuality { Disable, All = 2 }
     public static class QualitySettings
     {
         public static int globalTextureMipmapLimit { get; set; }
@@ -303,7 +302,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum IndexFormat { UInt16, UInt32 }
-    public enum BlendMode { Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5, OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10 }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
+    public enum IndexFormat { UInt32 = 1 }
+    public enum BlendMode { Zero = 0, One = 1, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { AlphaTest = 2450, Transparent = 3000 }
 }

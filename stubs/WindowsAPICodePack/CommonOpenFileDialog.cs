@@ -1,7 +1,7 @@
 // Stand-in for Windows API Code Pack's CommonOpenFileDialog: a folder picker (WinForms) or a file picker (WPF).
 namespace Microsoft.WindowsAPICodePack.Dialogs
 {
-    public enum CommonFileDialogResult { None, Ok, Cancel }
+    public enum CommonFileDialogResult { Ok, Cancel }
 
     public class CommonOpenFileDialog
     {
