@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
-
-
 using System.IO;
-using System.Linq;
 using System.Threading;
 using Assets.Scripts;
 using Assets.Scripts.Core.UIComponent;
@@ -12,6 +9,7 @@ using Assets.Scripts.PhotoWall;
 using Assets.Scripts.Platform.Storage;
 using UnityEngine;
 using UnityEngine.UI;
+using Tests.Shared;
 using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
@@ -40,45 +38,11 @@ namespace Viewer.Tests
             return path;
         }
 
-        // The helper's dialog that the viewer started, found by title while frames run
-        // (shared/mono-notes.md: no window manager; the File name box is ~300 px from the left, 49 px above the bottom).
-        public static int[] HelperWindow(string title, double seconds = 60)
-        {
-            int[] box = null;
-            Wait(() =>
-            {
-                foreach (var id in Xdotool("search --onlyvisible --name \"\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    if (Xdotool("getwindowname " + id).Trim() != title) continue;
-                    var g = Xdotool("getwindowgeometry --shell " + id).Split('\n').Where(l => l.Contains("=")).ToDictionary(l => l.Split('=')[0], l => l.Split('=')[1].Trim());
-                    box = new[] { "X", "Y", "WIDTH", "HEIGHT" }.Select(k => int.Parse(g[k])).ToArray();
-                    return true;
-                }
-                Thread.Sleep(200);
-                return false;
-            }, seconds);
-            return box;
-        }
-
-        public static void EnterFileName(int[] box, string path)
-        {
-            Xdotool($"mousemove {box[0] + 300} {box[1] + box[3] - 49} click 1");
-            Thread.Sleep(300);
-            Xdotool("type --delay 20 \"" + path + "\"");
-            Xdotool("key Return");
-        }
-
-        public static void CancelDialog() => Xdotool("key Escape");
-
-        static string Xdotool(string args)
-        {
-            using (var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
-            {
-                var output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return output;
-            }
-        }
+        // The helper's dialog that the viewer started, driven by the shared HelperDialog while frames run.
+        static readonly Action Frame = () => Frames(1);
+        public static string HelperWindow(string title) => HelperDialog.Find(title, idle: Frame);
+        public static bool EnterFileName(string window, string path) => HelperDialog.EnterFileName(window, path, Frame);
+        public static bool CancelDialog(string window) => HelperDialog.Cancel(window, Frame);
     }
 
     // The photo wall's part of the scene (card "Photo wall and background photo"), made fresh for each test and destroyed after.

@@ -91,15 +91,16 @@ namespace Viewer.Tests
             Assert.False(world.Dialog.activeSelf);
             var box = Edge.HelperWindow("3Dデータを選択してください");
             Assert.NotNull(box);
-            Edge.EnterFileName(box, picked);
+            Assert.True(Edge.EnterFileName(box, picked));
             Assert.True(Edge.Wait(() => world.Main.IsReadySceneData && SceneName() == "Picked"), string.Join("\n", world.Errors));
             ViewerWorld.Frames(1);
             Assert.Equal(File.ReadAllBytes(picked), File.ReadAllBytes(DataManager.GetCADDataPath()));
 
             OpenReloadDialog();
             world.Press(false);
-            Assert.NotNull(Edge.HelperWindow("3Dデータを選択してください"));
-            Edge.CancelDialog();
+            box = Edge.HelperWindow("3Dデータを選択してください");
+            Assert.NotNull(box);
+            Assert.True(Edge.CancelDialog(box));
             Assert.True(Edge.Wait(() => world.Dialog?.activeSelf == true));
             Assert.Equal("Reload Dialog", world.Dialog.name);
         }

@@ -26,7 +26,7 @@ namespace Viewer.Tests
             var dialog = Edge.HelperWindow("画像を選択してください");
             Assert.NotNull(dialog);
             Assert.True(ExAppBackground.Instance.GetComponent<Image>().enabled);
-            Edge.EnterFileName(dialog, file);
+            Assert.True(Edge.EnterFileName(dialog, file));
             Assert.True(Edge.Wait(() => scene.Operation.PhotoLoadCheck()));
             File.Delete(file);
         }
@@ -59,8 +59,9 @@ namespace Viewer.Tests
         public void CancelledDialogChangesNothing()
         {
             scene.PhotoButton.onClick.Invoke();
-            Assert.NotNull(Edge.HelperWindow("画像を選択してください"));
-            Edge.CancelDialog();
+            var dialog = Edge.HelperWindow("画像を選択してください");
+            Assert.NotNull(dialog);
+            Assert.True(Edge.CancelDialog(dialog));
             Assert.True(Edge.Wait(() => !ExAppBackground.Instance.GetComponent<Image>().enabled));
             Assert.Null(scene.Photo.sprite);
             Assert.False(scene.BackgroundCamera.gameObject.activeSelf);

@@ -25,7 +25,7 @@ namespace Viewer.Tests
             record.OnRecordButton();
             var dialog = Edge.HelperWindow("名前を付けて保存する");
             Assert.NotNull(dialog);
-            Edge.EnterFileName(dialog, path);
+            Assert.True(Edge.EnterFileName(dialog, path));
             Assert.True(Edge.Wait(() => Edge.Dialog("Screen Capture Dialog") != null));
             Assert.Equal("画像を保存しました", Edge.Dialog("Screen Capture Dialog").message.text);
             var bytes = File.ReadAllBytes(path);
@@ -39,8 +39,9 @@ namespace Viewer.Tests
             // Cancel: no file, no dialog.
             File.Delete(path);
             record.OnRecordButton();
-            Assert.NotNull(Edge.HelperWindow("名前を付けて保存する"));
-            Edge.CancelDialog();
+            dialog = Edge.HelperWindow("名前を付けて保存する");
+            Assert.NotNull(dialog);
+            Assert.True(Edge.CancelDialog(dialog));
             Assert.True(Edge.Wait(() => !ExAppBackground.Instance.GetComponent<UnityEngine.UI.Image>().enabled));
             Frames(2);
             Assert.Null(Edge.Dialog("Screen Capture Dialog"));

@@ -1,4 +1,5 @@
 using System.IO;
+using Tests.Shared;
 using Xunit;
 
 namespace WinFileAccess.Tests
@@ -21,9 +22,9 @@ namespace WinFileAccess.Tests
             using (var helper = new HelperProcess())
             {
                 helper.Start("-m {map} --select " + type);
-                var dialog = helper.WaitForWindow(title);
+                var dialog = HelperDialog.Find(title);
                 Assert.NotNull(dialog);
-                helper.EnterFileName(dialog, file);
+                Assert.True(HelperDialog.EnterFileName(dialog, file));
                 Assert.True(helper.WaitForExit(20000));
                 Assert.Equal(file, helper.ReadMap());
             }
@@ -38,9 +39,9 @@ namespace WinFileAccess.Tests
             using (var helper = new HelperProcess())
             {
                 helper.Start("-m {map} --save");
-                var dialog = helper.WaitForWindow("名前を付けて保存する");
+                var dialog = HelperDialog.Find("名前を付けて保存する");
                 Assert.NotNull(dialog);
-                helper.EnterFileName(dialog, file);
+                Assert.True(HelperDialog.EnterFileName(dialog, file));
                 Assert.True(helper.WaitForExit(20000));
                 Assert.Equal(file, helper.ReadMap());
                 Assert.False(File.Exists(file));
@@ -54,8 +55,9 @@ namespace WinFileAccess.Tests
             using (var helper = new HelperProcess())
             {
                 helper.Start("-m {map} --select --image");
-                Assert.NotNull(helper.WaitForWindow("画像を選択してください"));
-                helper.Cancel();
+                var dialog = HelperDialog.Find("画像を選択してください");
+                Assert.NotNull(dialog);
+                Assert.True(HelperDialog.Cancel(dialog));
                 Assert.True(helper.WaitForExit(20000));
                 Assert.Equal("", helper.ReadMap());
             }
@@ -72,7 +74,7 @@ namespace WinFileAccess.Tests
             {
                 helper.Start(args);
                 Assert.True(helper.WaitForExit(20000));
-                Assert.Null(helper.WaitForWindow("画像を選択してください", 0));
+                Assert.Null(HelperDialog.Find("画像を選択してください", 0));
                 Assert.Equal("", helper.ReadMap());
             }
         }
