@@ -2,6 +2,7 @@ using Assets.Scripts.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Viewer.Tests.ViewerWorld;
 using static Viewer.Tests.ViewScene;
 
 namespace Viewer.Tests

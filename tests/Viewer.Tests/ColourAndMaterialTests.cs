@@ -51,7 +51,6 @@ namespace Viewer.Tests
         static Vector2[] Uv(GameObject go) => go.GetComponent<MeshFilter>().mesh.uv;
         static Vector2[] Square(float s) => new[] { new Vector2(0, 0), new Vector2(s, 0), new Vector2(s, s), new Vector2(0, s) };
         Material Own(string code) { var p = Data.parts.items.First(i => i.mesh_part.Any(m => m.code == code)); return Data.partMaterialDic[new SceneData.PartMaterialDicKey(p.base_material, p.texture_url, p.BuzaiType)]; }
-        static Text Popup => Field(MessagePopup.Instance, "NormalAnimation").GetComponent<Text>();
         static GameObject Field(object o, string f) => (GameObject)Get(o, f);
 
         // The scene's buttons, made once for the process (their handlers stay on static events).
@@ -93,7 +92,7 @@ namespace Viewer.Tests
             Assert.Equal("外壁色", ColorChange.Instance.currentPatternNameText.text);
             ColourButton.OnClick();
             Assert.True(ColorChange.Instance.IsOn);
-            Assert.Equal("カラーチェンジ", Popup.text);
+            Assert.Equal("カラーチェンジ", Popup);
             Assert.Equal(Selected, ColourButton.GetComponent<Image>().color);
             Assert.True(Field(ColorChange.Instance, "colorChangeToolButton").activeSelf);
 
@@ -101,8 +100,8 @@ namespace Viewer.Tests
             Assert.Equal("Wood(Clone)", Mat(Code("W1")).name);
             Assert.Same(TextureDB.GetTexture("wood.png"), Mat(Code("W1")).mainTexture);
             Assert.Equal(Square(2), Uv(Code("W1")));
-            Assert.Equal("A社 木目\n(2/2)", Popup.text);
-            Assert.Equal(30, Popup.fontSize);
+            Assert.Equal("A社 木目\n(2/2)", Popup);
+            Assert.Equal(30, PopupLabel().fontSize);
 
             ListButton.OnClick();
             Assert.Equal("▲", Arrow);
@@ -111,13 +110,13 @@ namespace Viewer.Tests
             items[1].OnClick();
             Assert.Equal("床色", ColorChange.Instance.currentPatternNameText.text);
             Assert.Equal("Siding(Clone)", Mat(Code("F1")).name);
-            Assert.Equal("B社 外壁\n(2/3)", Popup.text);
+            Assert.Equal("B社 外壁\n(2/3)", Popup);
             Assert.False(ColorChange.Instance.IsColorPatternListShown());
 
             Input(world).OnTapped(Code("W1"), null);  // a tap on a part of the other pattern selects it and steps it
             Assert.Equal("外壁色", ColorChange.Instance.currentPatternName);
             Assert.Equal("Siding(Clone)", Mat(Code("W1")).name);
-            Assert.Equal("A社 白\n(1/2)", Popup.text);
+            Assert.Equal("A社 白\n(1/2)", Popup);
             ColourButton.OnClick();
             Assert.False(ColorChange.Instance.IsOn);
             Assert.Equal(Color.white, ColourButton.GetComponent<Image>().color);
@@ -129,10 +128,10 @@ namespace Viewer.Tests
             Load(House().With("coordinate.json", Natural));
             CoordinateButton.OnClick();
             Assert.True(ColorCoordinate.Instance.IsOn);
-            Assert.Equal("カラーコーディネート", Popup.text);
+            Assert.Equal("カラーコーディネート", Popup);
             Assert.True(Field(ColorCoordinate.Instance, "colorCoordinateToolButton").activeSelf);
             CoordForward.OnClick();
-            Assert.Equal("ナチュラル", Popup.text);
+            Assert.Equal("ナチュラル", Popup);
             Assert.Equal("Beige(Clone)", Mat(Code("W1")).name);
             Assert.Equal("Wood(Clone)", Mat(Code("F1")).name);
             Assert.NotSame(Own("F1"), Mat(Code("F1")));
@@ -152,16 +151,16 @@ namespace Viewer.Tests
             Assert.True(Field(ColorCoordinate.Instance, "colorCoordinateToolNaigaiButton").activeSelf);
             Assert.False(Field(ColorCoordinate.Instance, "colorCoordinateToolButton").activeSelf);
             OutsideForward.OnClick();
-            Assert.Equal("外観A", Popup.text);
+            Assert.Equal("外観A", Popup);
             Assert.Equal("Beige(Clone)", Mat(Code("W1")).name);
             Assert.Same(Own("F1"), Mat(Code("F1")));
             InsideForward.OnClick();
-            Assert.Equal("内装A", Popup.text);
+            Assert.Equal("内装A", Popup);
             Assert.Equal("Siding(Clone)", Mat(Code("F1")).name);
             Assert.Equal(Square(2), Uv(Code("F1")));
             Assert.Equal("Beige(Clone)", Mat(Code("W1")).name);
             OutsideForward.OnClick();  // past the last outside scheme: standard, outside only
-            Assert.Equal("標準", Popup.text);
+            Assert.Equal("標準", Popup);
             Assert.Same(Own("W1"), Mat(Code("W1")));
             Assert.Equal(Square(1), Uv(Code("W1")));
             Assert.Equal("Siding(Clone)", Mat(Code("F1")).name);
@@ -175,13 +174,13 @@ namespace Viewer.Tests
             var own = new[] { "W1", "F1", "F2", "G1" }.Select(c => Mat(Code(c)).name).ToArray();
             Skeleton.OnClick();
             Assert.Equal(MaterialMode.スケルトン, MaterialModeManager.Instance.Mode);
-            Assert.Equal("スケルトン", Popup.text);
+            Assert.Equal("スケルトン", Popup);
             Assert.Equal(Selected, Skeleton.GetComponent<Image>().color);
             Assert.Equal("Skeleton(Clone)", Mat(Code("W1")).name);
             Assert.Equal("NoDraw(Clone)", Mat(Code("G1")).name);
             Assert.Same(Own("F1"), Mat(Code("F1")));
             White.OnClick();
-            Assert.Equal("白模型", Popup.text);
+            Assert.Equal("白模型", Popup);
             Assert.Equal(Color.white, Skeleton.GetComponent<Image>().color);
             Assert.Equal(Selected, White.GetComponent<Image>().color);
             foreach (var c in new[] { "W1", "F1", "F2" }) Assert.Equal("White(Clone)", Mat(Code(c)).name);
@@ -189,7 +188,7 @@ namespace Viewer.Tests
             Assert.Equal("NoDraw(Clone)", Mat(Code("G1")).name);
             White.OnClick();  // the active button again: standard, each renderer gets back its own material
             Assert.Equal(MaterialMode.標準, MaterialModeManager.Instance.Mode);
-            Assert.Equal("標準", Popup.text);
+            Assert.Equal("標準", Popup);
             Assert.Equal(own, new[] { "W1", "F1", "F2", "G1" }.Select(c => Mat(Code(c)).name.Replace(" (Instance)", "")));
         }
 
@@ -221,7 +220,8 @@ namespace Viewer.Tests
         public void TranslucentHouseWhileTheCameraIsDragged()
         {
             Load(House());
-            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };  // the drag asks whether the camera is inside
+            var camera = EnsureMainCamera().gameObject;  // the drag asks whether the camera is inside
+            camera.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
             var photo = new GameObject("photo").AddComponent<Image>();
             photo.sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             var background = new GameObject("Background Camera", typeof(Camera)).GetComponent<Camera>();
@@ -249,7 +249,8 @@ namespace Viewer.Tests
             finally
             {
                 UnityEngine.Object.DestroyImmediate(wall.gameObject);
-                UnityEngine.Object.DestroyImmediate(camera);
+                UnityEngine.Object.DestroyImmediate(photo.gameObject);
+                UnityEngine.Object.DestroyImmediate(background.gameObject);
                 typeof(SingletonMonoBehaviour<PhotoWallOperation>).GetProperty("Instance").SetValue(null, null);  // later loads must not reach it
             }
         }
@@ -261,19 +262,19 @@ namespace Viewer.Tests
             ColourButton.OnClick();
             ColorChange.Instance.currentPatternNameText.text = "床色";  // the name shown differs: the first press selects it and steps forward
             ColourBack.OnClick();
-            Assert.Equal("B社 外壁\n(2/3)", Popup.text);
+            Assert.Equal("B社 外壁\n(2/3)", Popup);
             ColourForward.OnClick();
             ColourForward.OnClick();
-            Assert.Equal("B社 ベージュ\n(1/3)", Popup.text);
+            Assert.Equal("B社 ベージュ\n(1/3)", Popup);
             ColourBack.OnClick();
-            Assert.Equal("B社 木\n(3/3)", Popup.text);
+            Assert.Equal("B社 木\n(3/3)", Popup);
             Assert.Equal("Wood(Clone)", Mat(Code("F1")).name);
 
             CoordinateButton.OnClick();
             CoordBack.OnClick();  // back from standard: the last scheme
-            Assert.Equal("ナチュラル", Popup.text);
+            Assert.Equal("ナチュラル", Popup);
             CoordForward.OnClick();  // past the last scheme: standard
-            Assert.Equal("標準", Popup.text);
+            Assert.Equal("標準", Popup);
             foreach (var c in new[] { "W1", "F1", "F2" }) Assert.Same(Own(c), Mat(Code(c)));
             Assert.Equal(Square(1), Uv(Code("W1")));
             CoordinateButton.OnClick();
@@ -316,10 +317,10 @@ namespace Viewer.Tests
             ListButton.OnClick();  // one pattern: the list does not open
             Assert.Equal("▼", Arrow);
             Assert.False(ColorChange.Instance.IsColorPatternListShown());
-            var popup = Popup.text;
+            var popup = Popup;
             Input(world).OnTapped(Code("F1"), null);  // a part in no pattern
             Assert.Same(Own("F1"), Mat(Code("F1")));
-            Assert.Equal(popup, Popup.text);
+            Assert.Equal(popup, Popup);
             ColourButton.OnClick();
         }
     }

@@ -59,7 +59,7 @@ namespace Viewer.Tests
 
         public PhotoScene()
         {
-            if (MainCamera.Instance == null) Make<MainCamera>("Main Camera", m => m.gameObject.tag = "MainCamera", typeof(Camera));
+            EnsureMainCamera();
             if (BaseField.Instance == null) Make<BaseField>("BaseField");
             BaseField.Instance.StatusChange(true);
             BackgroundCamera = new GameObject("BackgroundCamera").AddComponent<Camera>();

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Assets.Scripts.Core.JsonData;
 using UnityEngine;
@@ -7,16 +6,6 @@ using ViewPoint = Assets.Scripts.Core.JsonData.JsonColorChanges.JsonViewPoint;
 
 public class JsonDataRulesTests
 {
-    [Theory]
-    [InlineData("1.2.0", "様邸")]   // older files get the fixed suffix
-    [InlineData("1.2.1", "様")]     // from 1.2.1 the file's own suffix stays
-    public void PlanUpdateDataFixesOwnerSuffixBefore121(string version, string suffix)
-    {
-        var plan = JsonUtility.FromJson<JsonPlanData>("{\"plan\":{\"floors\":[{\"floor\":1}],\"owner_name\":\"山田\",\"owner_name_suffix\":\"様\"}}");
-        Assert.Same(plan, plan.UpdateData(new Version(version)));
-        Assert.Equal(suffix, plan.plan.owner_name_suffix);
-    }
-
     [Theory]
     [InlineData("{\"ActionSet\":[{\"name\":\"a\"},{\"name\":\"b\"}]}", "a|b")]                         // old file: one unit per action
     [InlineData("{\"ActionData\":[{\"ActionUnit\":[{\"name\":\"a\"},{\"name\":\"b\"}]}]}", "a,b")]     // new file: kept as read

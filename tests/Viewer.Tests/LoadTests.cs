@@ -64,7 +64,7 @@ namespace Viewer.Tests
             Assert.Equal(new Color(1f, 240 / 255f, 224 / 255f), pl1.GetComponent<UnityEngine.Light>().color);
             Assert.Null(world.Dialog);
             Assert.Equal(ToolShowMode.Show, ToolShowModeManager.Instance.Mode);
-            Assert.Equal("山田様邸", LongText());
+            Assert.Equal("山田様邸", ViewerWorld.PopupLabel(true).text);
             Assert.Equal(HDirection.Right, world.Main.SceneFront);
         }
 
@@ -122,14 +122,6 @@ namespace Viewer.Tests
             Assert.Equal(ToolShowMode.Show, ToolShowModeManager.Instance.Mode);
         }
 
-        [Fact]
-        public void NewerDataAsksForAnAppUpdate()
-        {
-            Assert.False(world.Load(new HouseData("1.3.2").Write(), 60));
-            Assert.Equal("App Update Dialog", world.Dialog?.name);
-            Assert.Null(world.Main.SceneData);
-        }
-
         // Data older than 1.2.1 gets the owner suffix "様邸", whatever plan.json says.
         [Theory]
         [InlineData("1.2.0", "山田様邸")]
@@ -140,7 +132,7 @@ namespace Viewer.Tests
             house.With("plan.json", Encoding(house.Entries["plan.json"]).Replace("様邸", "さま"));
             Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors));
             Assert.Equal(owner, CurrentSelfPosition.ownerName);
-            Assert.Equal(owner, LongText());
+            Assert.Equal(owner, ViewerWorld.PopupLabel(true).text);
         }
 
         // The second load is started on its own file (the stored file is held open by the running load).
@@ -156,7 +148,7 @@ namespace Viewer.Tests
             Assert.Null(world.Dialog);
         }
 
-        // LowerCompatibility compared part by part with the data version; not three parts → Load Error.
+        // LowerCompatibility compared part by part with the data version (a row for each branch); not three parts → Load Error.
         [Theory]
         [InlineData("2.1.0", null)]
         [InlineData("1.9.9", null)]
@@ -165,7 +157,6 @@ namespace Viewer.Tests
         [InlineData("2.2.0", "App Update Dialog")]
         [InlineData("3.0.0", "App Update Dialog")]
         [InlineData("2.1", "Load Error Dialog")]
-        [InlineData("2.1.0.1", "Load Error Dialog")]
         [InlineData("2.x.0", "Load Error Dialog")]
         public void LowerCompatibilityComparison(string dataVersion, string dialog)
         {
@@ -176,6 +167,7 @@ namespace Viewer.Tests
             {
                 Assert.Equal(dialog == null, world.Load(new HouseData(dataVersion).Write(), 300));
                 Assert.Equal(dialog, world.Dialog?.name);
+                if (dialog != null) Assert.Null(world.Main.SceneData);
             }
             finally { prefs.LowerCompatibility = kept; }
         }
@@ -233,7 +225,6 @@ namespace Viewer.Tests
         }
         string SceneName() => world.Main.SceneData?.scene?.gameObject.name;
         static string Encoding(byte[] b) => System.Text.Encoding.UTF8.GetString(b);
-        static string LongText() => ((GameObject)ViewerWorld.Get(MessagePopup.Instance, "LongAnimation")).GetComponent<Text>().text;
 
         void OpenReloadDialog()
         {

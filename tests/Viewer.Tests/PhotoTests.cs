@@ -17,7 +17,6 @@ namespace Viewer.Tests
         readonly PhotoScene scene = new PhotoScene();
 
         static float K(float w, float h) { var r = h / w * ((float)Screen.width / Screen.height); return Math.Max(r, 1 / r); }
-        static string Popup => ((GameObject)Get(MessagePopup.Instance, "NormalAnimation")).GetComponent<Text>().text;
 
         void LoadPhoto(int w, int h)
         {

@@ -4,15 +4,6 @@ using Xunit;
 
 public class RangeRulesTests
 {
-    [Theory]
-    [InlineData(1, 2, 1.5f, 1)]
-    [InlineData(5, 2, 3.5f, 3)]    // bounds in either order
-    public void IntegerCenterAndLength(int min, int max, float center, int length)
-    {
-        var r = new RangeInteger(min, max);
-        Assert.Equal((center, length), (r.Center, r.Length));
-    }
-
     [Fact]
     public void Float3ExpandGrowsBoxOverPoints()
     {

@@ -32,27 +32,15 @@ namespace Viewer.Tests
             if (!cw.GetComponent<Canvas>()) cw.gameObject.AddComponent<Canvas>();
             void Fill(string f, Func<object> make) { var v = Get(cw, f); if (v == null || v is Slider s && s.fillRect == null) Set(cw, f, make()); }
             foreach (var t in new[] { "lightSliderText", "ssaoSliderText", "joypadSyncedText", "photoSliderText" }) Fill(t, () => new GameObject(t, typeof(Text)).GetComponent<Text>());
-            Fill("lightSlider", () => Slider(SceneLightManager.Instance.IsOn, cw.OnSceneLightSliderValueChanged));
-            Fill("ssaoSlider", () => Slider(EffectManager.AmbientOcclusionPermission, cw.OnSSAOSliderValueChanged));
-            Fill("gyroSlider", () => Slider(GyroSencor.Instance.isEnable, cw.OnGyroSliderValueChanged));
-            Fill("joypadSlider", () => Slider(JoyStickSwitch.Instance.isEnable, cw.OnJoypadSliderValueChanged));
-            Fill("joypadSyncedSlider", () => Slider(JoyStickSwitch.Instance.showOnlyToolHideMode, cw.OnJoypadSyncedSliderValueChanged));
-            Fill("autoFieldSlider", () => Slider(BaseField.Instance.isEnable, cw.OnAutoFieldSliderValueChanged));
-            Fill("photoSlider", () => Slider(false, null));
+            void Switch(string f, bool on, UnityAction<float> changed) => Fill(f, () => Slider(f, on ? 1 : 0, changed));
+            Switch("lightSlider", SceneLightManager.Instance.IsOn, cw.OnSceneLightSliderValueChanged);
+            Switch("ssaoSlider", EffectManager.AmbientOcclusionPermission, cw.OnSSAOSliderValueChanged);
+            Switch("gyroSlider", GyroSencor.Instance.isEnable, cw.OnGyroSliderValueChanged);
+            Switch("joypadSlider", JoyStickSwitch.Instance.isEnable, cw.OnJoypadSliderValueChanged);
+            Switch("joypadSyncedSlider", JoyStickSwitch.Instance.showOnlyToolHideMode, cw.OnJoypadSyncedSliderValueChanged);
+            Switch("autoFieldSlider", BaseField.Instance.isEnable, cw.OnAutoFieldSliderValueChanged);
+            Switch("photoSlider", false, null);
             return cw;
-        }
-
-        // A SliderEx as the scene has it: its fill image set before Awake.
-        static SliderEx Slider(bool on, UnityAction<float> changed)
-        {
-            var go = new GameObject("Slider");
-            go.SetActive(false);
-            var s = go.AddComponent<SliderEx>();
-            s.fillRect = new GameObject("Fill", typeof(Image)).GetComponent<RectTransform>();
-            go.SetActive(true);
-            s.value = on ? 1 : 0;
-            if (changed != null) s.onValueChanged.AddListener(changed);
-            return s;
         }
 
         // Main.Update runs with the frame (the kit keeps Main disabled so that Start does not reach the licence): n frames of 1/60 s.

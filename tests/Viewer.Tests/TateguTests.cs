@@ -48,31 +48,13 @@ namespace Viewer.Tests
         public void Dispose()
         {
             if (madeSound) Object.Destroy(madeSound);
-            DropCamera();
-        }
-
-        // The main camera: the one the world has, or one made here and dropped after the test (DropCamera), so other jobs' tests can make theirs.
-        static GameObject madeCamera;
-        internal static Camera MainCamera()
-        {
-            if (Assets.Scripts.MainCamera.Instance != null) return Camera.main;
-            var go = madeCamera = new GameObject("Main Camera") { tag = "MainCamera" };
-            go.AddComponent<Camera>();
-            go.AddComponent<SmoothMove>();
-            go.AddComponent<MainCamera>();
-            return go.GetComponent<Camera>();
-        }
-        internal static void DropCamera()
-        {
-            if (madeCamera) Object.Destroy(madeCamera);
-            madeCamera = null;
             ViewerWorld.Frames(1);
         }
 
         // A tap at the screen's centre with the camera at eye looking at the point (UserInputController's gesture, as TouchScript raises it).
         internal static void TapAt(Vector3 eye, Vector3 at)
         {
-            var camera = MainCamera();
+            var camera = ViewerWorld.EnsureMainCamera();
             camera.transform.position = eye;
             camera.transform.rotation = Quaternion.LookRotation(at - eye);
             UserInputController.Instance.GetComponent<TapGesture>().Tap(new Pointer { Position = new Vector2(camera.pixelWidth / 2f, camera.pixelHeight / 2f) });

@@ -3,6 +3,7 @@ using Assets.Scripts.Thumbnail;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Viewer.Tests.ViewerWorld;
 using static Viewer.Tests.ViewScene;
 
 namespace Viewer.Tests
@@ -23,16 +24,10 @@ namespace Viewer.Tests
             Load(world, new HouseData().With("camera.json", Cameras));
             Assert.True(MoveDone());
             Assert.Equal(new Vector3(3, 3, -12), Eye.transform.position);   // the main view
-            var composer = As3DViewerThumbnailComposer.Instance;
-            // 2 slots: Appearance (the bird's-eye view left out), Inside by floor order, UserReg.
+            // 2 slots: Appearance (the bird's-eye view left out), Inside by floor order, UserReg (the paging rules: JsonCameraSetPagingTests).
             Assert.Equal(("1/3", "外観正面,外観右"), (Indicator.text, Slots()));
-            composer.ChangeToNextThambnail();
-            Assert.Equal(("2/3", "リビング,寝室", "1F"), (Indicator.text, Slots(), Popup));
-            composer.ChangeToPreviousThambnail();
-            composer.ChangeToPreviousThambnail();
-            Assert.Equal(("3/3", "お気に入り", "ユーザー"), (Indicator.text, Slots(), Popup));
             Press(InsideGroup);
-            Assert.Equal("2/3", Indicator.text);
+            Assert.Equal(("2/3", "リビング,寝室", "1F"), (Indicator.text, Slots(), Popup));
 
             // リビング: from (2,1.5,2) towards +X; its angle 200 is out of range, so 60.
             Press(Strip.GetChild(0));

@@ -14,7 +14,7 @@ namespace Viewer.Tests
 {
     // The treasure hunt on a loaded house (card "Treasure hunt"); its objects are made once per process, as its scene holds them.
     [Collection("Viewer")]
-    public class TreasureHuntTests : IDisposable
+    public class TreasureHuntTests
     {
         // Floor 1 (base 0.5): one chest inside its outline, one outside (placed on the ground); floor 2 (base 3.3): one chest.
         const string Hunt = "{\"floors\":[{\"floor_id\":1,\"treasures\":[{\"pos\":[2,3],\"height\":0.3,\"message\":\"一つ目\"},{\"pos\":[10,10],\"height\":0.2,\"message\":\"庭\"}]},"
@@ -38,7 +38,6 @@ namespace Viewer.Tests
             if (hunt.IsRunning()) { hunt.Exit(); ViewerWorld.Frames(2); }  // after a failed test
             world.Errors.Clear();
         }
-        public void Dispose() => TateguTests.DropCamera();
 
         static GameObject Child(string name, GameObject parent, bool active = true, params Type[] types)
         {
@@ -109,7 +108,7 @@ namespace Viewer.Tests
         // Loads the house, runs the hunt (its title screen) and presses start.
         TreasureObject[] StartHunt(HouseData house)
         {
-            TateguTests.MainCamera();
+            ViewerWorld.EnsureMainCamera();
             Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors));
             toolMode = ToolShowModeManager.Instance.Mode;
             hunt.Run();
@@ -231,7 +230,7 @@ namespace Viewer.Tests
         [Fact]
         public void RandomChestsAroundTheStartWhenTheDataGivesNone()
         {
-            var camera = TateguTests.MainCamera();
+            var camera = ViewerWorld.EnsureMainCamera();
             camera.transform.position = new Vector3(3, 1.5f, 1);
             camera.transform.rotation = Quaternion.identity;
             var chests = StartHunt(new HouseData());

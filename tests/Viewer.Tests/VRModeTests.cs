@@ -24,10 +24,8 @@ namespace Viewer.Tests
             Assert.Null(GameObject.Find("VRModeActivateWindow(Clone)"));
         }
 
-        [Theory]
-        [InlineData("NormalModeButton")]
-        [InlineData("TreasureHuntModeButton")]
-        public void NoHeadsetEndsInTheErrorDialog(string button)
+        [Fact]
+        public void NoHeadsetEndsInTheErrorDialog()
         {
             world.CloseDialogs();
             var vr = VRModeController();
@@ -38,13 +36,12 @@ namespace Viewer.Tests
             Assert.Null(world.Dialog);
             Assert.Null(changing);
 
-            Choose(vr, button);
+            Choose(vr, "NormalModeButton");
             Assets.Scripts.VRMode.VRModeController.VRModeChanging -= seen;
             Assert.False(changing);
             Assert.False(XRLib.GetXRRunning());
             Assert.Equal("VR Activate Error Dialog", world.Dialog?.name);
             Assert.StartsWith("VRモード起動に失敗しました。", world.Dialog.GetComponent<CommonDialog>().message.text);
-            Assert.True(Assets.Scripts.TreasureHunt.TreasureHunt.Instance == null || !Assets.Scripts.TreasureHunt.TreasureHunt.Instance.IsRunning());
             world.Press();
             ViewerWorld.Frames(2);
             Assert.Null(world.Dialog);

@@ -7,6 +7,7 @@ using TouchScript;
 using TouchScript.Pointers;
 using UnityEngine;
 using Xunit;
+using static Viewer.Tests.ViewerWorld;
 using static Viewer.Tests.ViewScene;
 
 namespace Viewer.Tests

@@ -34,7 +34,7 @@ namespace Viewer.Tests
         public static void Ensure()
         {
             if (Danmen) return;
-            if (!MainCamera.Instance) Make<MainCamera>("Main Camera", null, typeof(Camera), typeof(SmoothMove)).gameObject.tag = "MainCamera";
+            EnsureMainCamera();
             if (!SunLight.Instance) RenderSettings.sun = Make<SunLight>("Sun", null, typeof(Light)).Light;
             if (!ThumbnailSunLight.Instance) Make<ThumbnailSunLight>("Thumbnail Sun", null, typeof(Light)).Light.enabled = false;
             if (!ThumbnailCamera.Instance) Make<ThumbnailCamera>("Thumbnail Camera", null, typeof(Camera));
@@ -62,10 +62,8 @@ namespace Viewer.Tests
                     b.transform.SetParent(op.transform, false);
                 }
             });
-            var fill = new GameObject("Fill", typeof(RectTransform), typeof(Image));
-            var pos = Make<DanmenPosSlider>("DanmenPosSlider", s => s.GetComponent<SliderEx>().fillRect = (RectTransform)fill.transform, typeof(RectTransform), typeof(SliderEx));
-            DanmenSlider = pos.GetComponent<SliderEx>();
-            DanmenSlider.onValueChanged.AddListener(pos.OnValueChanged);
+            DanmenSlider = Slider("DanmenPosSlider");
+            DanmenSlider.onValueChanged.AddListener(DanmenSlider.gameObject.AddComponent<DanmenPosSlider>().OnValueChanged);
 
             // The solar panel: the kit's SolarOperation gets its sun, slider (seconds of the day), text and two season buttons.
             var solar = SolarOperation.Instance;
@@ -74,11 +72,10 @@ namespace Viewer.Tests
             solar.option.AddComponent<SolarOptions>();
             foreach (var mode in new[] { SolarSimulator.MODE.現在, SolarSimulator.MODE.夏至 })
                 Button<SolarOptionButton>(mode.ToString(), b => Set(b, "mode", mode), b => b.OnClick).transform.SetParent(solar.option.transform, false);
-            var slider = Make<SolarSlider>("SolarSlider", s => s.GetComponent<SliderEx>().fillRect = (RectTransform)fill.transform, typeof(RectTransform), typeof(SliderEx));
-            slider.transform.SetParent(solar.transform, false);
-            SolarTime = solar.slider = slider.GetComponent<SliderEx>();
+            SolarTime = solar.slider = Slider("SolarSlider");
+            SolarTime.transform.SetParent(solar.transform, false);
             SolarTime.maxValue = 24 * 3600;
-            SolarTime.onValueChanged.AddListener(slider.OnValueChanged);
+            SolarTime.onValueChanged.AddListener(SolarTime.gameObject.AddComponent<SolarSlider>().OnValueChanged);
             Solar = Button<SolarSimulationModeButton>("SolarSimulationModeButton", null, b => b.OnClick);
 
             Aori = Button<AoriHoseiButton>("AoriHoseiButton", b => Set(b, "selectedColor", Selected), b => b.OnClick);
@@ -128,8 +125,6 @@ namespace Viewer.Tests
         }
 
         public static bool MoveDone() => ViewerWorld.RunUntil(() => !MainCamera.Instance.SmoothMove.IsActive());
-
-        public static string Popup => ((GameObject)Get(MessagePopup.Instance, "NormalAnimation")).GetComponent<Text>().text;
 
         // A camera.json entry.
         public static string Cam(VT type, string name, string position, string to, int order = 0, string floor = "", float angle = 60, bool aori = false) =>
