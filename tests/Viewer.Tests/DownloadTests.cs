@@ -23,6 +23,7 @@ namespace Viewer.Tests
         readonly ContentServer.ContentServer server;
         readonly ApplicationPreferences prefs = (ApplicationPreferences)Resources.Load(ApplicationPreferences.GetPreferenceResourcePath());
         readonly string[] urls;
+        static int cancels;   // the reader's onCanceled, as QRCodeReaderIF hands it on
 
         public DownloadTests(ViewerWorld world)
         {
@@ -35,7 +36,7 @@ namespace Viewer.Tests
             prefs.ServerUrl = server.BaseUrl + "qr";
             prefs.ServerUrl_sns = server.BaseUrl + "sns";
             if (QRCodeReaderIF.Instance == null)
-                Make<QRCodeReaderIF>("QRCodeReaderIF", q => { q.onDataReceived.AddListener(world.Main.OnDataReceived); q.onCancel.AddListener(world.Main.OnCancel); });
+                Make<QRCodeReaderIF>("QRCodeReaderIF", q => { q.onDataReceived.AddListener(world.Main.OnDataReceived); q.onCancel.AddListener(world.Main.OnCancel); q.onCancel.AddListener(() => cancels++); });
             if (DeepLinkProvider.Instance == null) Make<DeepLinkProvider>("DeepLinkProvider");
             File.Delete(DataManager.GetCADDataPath());
         }
@@ -50,18 +51,20 @@ namespace Viewer.Tests
             Assert.Null(Get(QRCodeReaderIF.Instance, "reader") as GameObject);
         }
 
+        // The sample button of the Help window that the help button opened (Prefabs/Help): its house loads and Help closes.
         [Fact]
         public void HelpSampleButton()
         {
-            var help = HelpWindow.Instance ?? Make<HelpWindow>("HelpWindow", h =>
+            var button = Make<HelpModeButton>("HelpModeButton", null, typeof(Button), typeof(Image));
+            try
             {
-                h.enabled = false;
-                var pages = new GameObject("Pages", typeof(RectTransform));
-                pages.AddComponent<PageScrollRect>().enabled = false;
-                pages.transform.SetParent(h.transform, false);
-            });
-            help.OnSampleContent1Clicked();
-            AssertLoaded(prefs.DataSample1);
+                button.OnClick();
+                Frames(2);
+                HelpWindow.Instance.transform.Find("Window/SampleContent1Button").GetComponent<Button>().onClick.Invoke();
+                AssertLoaded(prefs.DataSample1);
+                Assert.False(HelpManager.IsWindowShow);
+            }
+            finally { HelpManager.HideWindow(); UnityEngine.Object.Destroy(button.gameObject); }
         }
 
         [Fact]
@@ -84,16 +87,21 @@ namespace Viewer.Tests
             AssertLoaded(prefs.DataSample3);
         }
 
-        // The notice that a way in ends with; OK closes it and the reader it leaves open.
+        // The notice that a way in ends with; OK closes it. The reader that it leaves open (no download running) is closed by its
+        // cancel button's onClick (Prefabs/QRCodeReader): the reader goes and its onCanceled runs.
         static string Notice()
         {
             CommonDialog dialog = null;
             Assert.True(Edge.Wait(() => (dialog = Edge.Dialog("Sample Data Dialog") ?? Edge.Dialog("QR Code Dialog")) != null));
             var text = dialog.message.text;
             dialog.rightButton.onClick.Invoke();
-            if (Get(QRCodeReaderIF.Instance, "reader") is GameObject reader && reader)
-                reader.GetComponent<Assets.Scripts.QRCode.QRCodeReaderUI.QRCodeReader>().OnCancelButtonClicked();
+            var reader = (GameObject)Get(QRCodeReaderIF.Instance, "reader");
+            if (reader == null) return text;
+            var before = cancels;
+            reader.transform.Find("CancelButton").GetComponent<Button>().onClick.Invoke();
             Frames(2);
+            Assert.Equal(before + 1, cancels);
+            Assert.True(reader == null);
             return text;
         }
 
