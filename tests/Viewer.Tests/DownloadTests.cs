@@ -3,7 +3,6 @@ using System.IO;
 using Assets.Scripts;
 using Assets.Scripts.Core.UIComponent;
 using Assets.Scripts.Help;
-using Assets.Scripts.Lib;
 using Assets.Scripts.Platform.Storage;
 using Assets.Scripts.Preference;
 using Assets.Scripts.QRCode;

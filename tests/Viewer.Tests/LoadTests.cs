@@ -89,18 +89,18 @@ namespace Viewer.Tests
             OpenReloadDialog();
             world.Press(false);
             Assert.False(world.Dialog.activeSelf);
-            var box = Edge.HelperWindow("3Dデータを選択してください");
-            Assert.NotNull(box);
-            Assert.True(Edge.EnterFileName(box, picked));
+            var dialog = Edge.HelperWindow("3Dデータを選択してください");
+            Assert.NotNull(dialog);
+            Assert.True(Edge.EnterFileName(dialog, picked));
             Assert.True(Edge.Wait(() => world.Main.IsReadySceneData && SceneName() == "Picked"), string.Join("\n", world.Errors));
             ViewerWorld.Frames(1);
             Assert.Equal(File.ReadAllBytes(picked), File.ReadAllBytes(DataManager.GetCADDataPath()));
 
             OpenReloadDialog();
             world.Press(false);
-            box = Edge.HelperWindow("3Dデータを選択してください");
-            Assert.NotNull(box);
-            Assert.True(Edge.CancelDialog(box));
+            dialog = Edge.HelperWindow("3Dデータを選択してください");
+            Assert.NotNull(dialog);
+            Assert.True(Edge.CancelDialog(dialog));
             Assert.True(Edge.Wait(() => world.Dialog?.activeSelf == true));
             Assert.Equal("Reload Dialog", world.Dialog.name);
         }
