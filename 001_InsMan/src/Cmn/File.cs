@@ -249,6 +249,7 @@ namespace InsMan.Cmn {
 			//
 			FileMaxcount = targetFiles.Count;
 			CopyCount = 0;
+			bool ret = true;
 			//
 			foreach (string targetFile in targetFiles) {
 				string fromFilePath = Path.Combine(fromRootPath, targetFile);
@@ -257,12 +258,13 @@ namespace InsMan.Cmn {
 				if (await CopyFile(fromFilePath, toFilePath)) {
 					CopyCount++;
 					// Only successful copies advance the count, so on failures the count stops
-					// short of the maximum. The method returns true whatever the per-file results
-					// were.
+					// short of the maximum. The method returns false if any file failed to copy.
 					OnCopyProgressChanged.Invoke(CopyCount, FileMaxcount);
+				} else {
+					ret = false;
 				}
 			}
-			return true;
+			return ret;
 		}
 		/// <summary>
 		/// フォルダ丸ごとコピー
