@@ -475,7 +475,7 @@ namespace InsMan.Cmn
             var productId = product.ProductIdShape;
             var ver = data == null ? string.Empty : data.installVer;
             var productName = Config.GetProductName(productId);
-            return $"/Event {eventCheck} /Type {typeCheck} /Id {(int)dataId} /Name \"{productName}\" /Ver {ver} /Path {product.installTargetDir} /LogKey {logKey} /NetType {(int)netType}";
+            return $"/Event {eventCheck} /Type {typeCheck} /Id {(int)dataId} /Name \"{productName}\" /Ver {ver} /Path \"{product.installTargetDir}\" /LogKey {logKey} /NetType {(int)netType}";
         }
         public static void SortInstallVer(ref InstallProduct product)
         {
@@ -577,7 +577,13 @@ namespace InsMan.Cmn
                           FileName = uninstalPath }
                 };
                 p.Start();
-                p.WaitForExitAsync();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                {
+                    Log.InstallationStep(logKey, true);
+                    Log.InstallStep($"{uninstalPath}の実行中に失敗", true);
+                    return false;
+                }
             }
             catch (Exception e)
             {
@@ -984,7 +990,7 @@ namespace InsMan.Cmn
         }
         public static async Task<StringBuilder> CheckUpdateInstallFreeSpaceTaskAsync(List<InstallProduct> list, ProductShape shape, InstallMode mode)
         {
-            if (list == null) return new StringBuilder();
+            if (list == null || list.Count == 0) return new StringBuilder();
             
             // アプリ本体だけだとアップデート対象追加対象のPRコンテンツが取得できない
             // そのため、先にインストール対象追加できるPRコンテンツを取得する
