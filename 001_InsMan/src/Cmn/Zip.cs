@@ -337,7 +337,10 @@ namespace InsMan.Cmn
 					zip.ExtractAll( output );
 				}
 			}
-			catch (Exception) { }
+			catch (Exception e)
+			{
+				Log.InstallStep( zipFile + "の解凍失敗：" + e.Message, true );
+			}
 		}
 
 		//
