@@ -598,7 +598,7 @@ namespace InsMan.InsPage
 
             // インストール工程数
             InstallDataCountMax =
-                installProductList.Select(pro => pro.dataList.Select(data => data.dataPath.Count()).Sum()).Sum();
+                installProductList.Select(pro => pro.dataList == null ? 0 : pro.dataList.Select(data => data.dataPath.Count()).Sum()).Sum();
 
             // フォルダ作成
             CreateInstallDirs(installProductList);
@@ -958,6 +958,25 @@ namespace InsMan.InsPage
             return int.TryParse(verNumText.ToString(), out verNumValue);
         }
 
+        // バージョンのテキストをピリオド区切りの数値ごとに比較
+        private int CompareVersionText(string t1, string t2)
+        {
+            var parts1 = t1.Split('.');
+            var parts2 = t2.Split('.');
+            for (int i = 0; i < Math.Max(parts1.Length, parts2.Length); i++)
+            {
+                int n1 = 0;
+                int n2 = 0;
+                if (i < parts1.Length) int.TryParse(parts1[i], out n1);
+                if (i < parts2.Length) int.TryParse(parts2[i], out n2);
+                if (n1 != n2)
+                {
+                    return n1.CompareTo(n2);
+                }
+            }
+            return 0;
+        }
+
         /// <summary>
         /// Collects each distinct installVer across all data entries, then sorts them. Every
         /// product must have a non-null dataList, or ForEach throws.
@@ -996,7 +1015,7 @@ namespace InsMan.InsPage
                 {
                     return -1;
                 }
-                return v1 - v2;
+                return CompareVersionText(t1, t2);
             });
             return verTextList;
         }
@@ -1207,7 +1226,7 @@ namespace InsMan.InsPage
             {
                 // A'sユーザーデータ設定
                 var product = installProductList.Find(p => p.ProductIdShape == ProductShape.As || p.ProductIdShape == ProductShape.Nenpinavi);
-                if (product != null)
+                if (product != null && overwritePaths?.ad != null)
                 {
                     // mdb
                     if (!string.IsNullOrEmpty(overwritePaths.ad.setting))
