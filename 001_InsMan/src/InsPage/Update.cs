@@ -201,21 +201,21 @@ namespace InsMan.InsPage
 				addContentsList.ForEach(
 					delegate(InstallProduct d)
 					{
-						// Finds a Data entry where no path has a missing local or remote side.
-						// Incomplete paths are stripped only when no such entry exists.
+						// Finds a Data entry that has a path with a missing local or remote side.
+						// Incomplete paths are stripped only when such an entry exists.
 						var errorPath = d.dataList.Find(
 							delegate (Data data)
 							{
-								return data.dataPath.Find(
+								return (data.dataPath != null) && data.dataPath.Find(
 									delegate (DataPath p)
 									{
 										return (p.localPath == null) ||
 												(p.remotePath == null);
 									}
-									) == null;
+									) != null;
 							}
 							);
-						if (errorPath == null)
+						if (errorPath != null)
 						{
 							foreach (var data in d.dataList)
 							{
@@ -261,9 +261,9 @@ namespace InsMan.InsPage
 				if (!Pipe.ReceiveUpdateInfo(out updateInfoList))
 				{
 					EnableInputCtrl(true);
-					// OnOk is called, but execution still continues below with updateInfoList
-					// unset.
+					// OnOk is called and nothing further is done.
 					OnOk();
+					return;
 				}
 				WaitExitCheckUpdateModule(UpdateModlueProcessId);
 
@@ -271,6 +271,7 @@ namespace InsMan.InsPage
 				{
 					EnableInputCtrl(true);
 					OnOk();
+					return;
 				}
 
 				// First() throws when the received list is empty.
@@ -314,11 +315,13 @@ namespace InsMan.InsPage
 				if (rtn != true)
 				{
 					OnOk();
+					return;
 				}
 
 				if ((rtn == true) && !Install.ShowPage(new CmnAgreement(), 480, 600))
 				{
 					OnOk();
+					return;
 				}
 
 				// Copies the automatic update list so PR content is added to the copy; the
