@@ -69,9 +69,11 @@ namespace InsMan.Window
 
             if (msg == WM_QUERYENDSESSION)
             {
-                // Marking the message handled stops WPF's own processing of it. The zero below is
-                // what Windows receives.
+                // Marking the message handled stops WPF's own processing of it. The app shuts
+                // itself down and returns nonzero so that Windows may end the session.
                 handled = true;
+                Application.Current?.Shutdown();
+                return new IntPtr(1);
             }
 
             return IntPtr.Zero;
