@@ -1,4 +1,4 @@
-// Stands in for UniRx's Observable factories and operators, ObservableExtensions, DisposableExtensions, Unit and FrameCountType.
+// Stands in for UniRx's Observable factories and operators, ObservableExtensions, DisposableExtensions, CompositeDisposable, Unit and FrameCountType.
 // Plain operators hand on to System.Reactive; timers run on the main-thread scheduler; frame-driven ones on the player loop.
 using System;
 using System.Collections;
@@ -147,6 +147,13 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) => System.ObservableExtensions.Subscribe(source, onNext, onCompleted);
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) => System.ObservableExtensions.Subscribe(source, onNext, onError, onCompleted);
+    }
+
+    public sealed class CompositeDisposable : IDisposable
+    {
+        readonly System.Reactive.Disposables.CompositeDisposable inner = new System.Reactive.Disposables.CompositeDisposable();
+        public void Add(IDisposable item) => inner.Add(item);
+        public void Dispose() => inner.Dispose();
     }
 
     public static class DisposableExtensions

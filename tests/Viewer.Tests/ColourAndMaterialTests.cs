@@ -122,6 +122,17 @@ namespace Viewer.Tests
             Assert.Equal(Color.white, ColourButton.GetComponent<Image>().color);
         }
 
+        // A target code that no part of the house carries is passed over; the parts that are there still change.
+        [Fact]
+        public void ColourChangeSkipsACodeTheHouseLacks()
+        {
+            Load(House().With("colorchange.json", "{\"colorchanges\":[" + WallPattern.Replace("[\"W1\"]", "[\"X9\",\"W1\"]") + "]}"));
+            ColourButton.OnClick();
+            ColourForward.OnClick();
+            Assert.Equal("Wood(Clone)", Mat(Code("W1")).name);
+            ColourButton.OnClick();
+        }
+
         [Fact]
         public void ColourCoordinateAppliesTheScheme()
         {

@@ -58,7 +58,7 @@ namespace Assets.Scripts.ColorArrangement
 
         public ITexture2DLoader textureLoader;
 
-        private IDisposable loadTexturesDisposable;
+        private CompositeDisposable loadTexturesDisposable;
 
         public JsonColorChanges changes;
 
@@ -175,6 +175,8 @@ namespace Assets.Scripts.ColorArrangement
         public IEnumerator RegisterColorChangeAsync(JsonColorChanges changes, ITexture2DLoader textureLoader, CancellationToken token)
         {
             ClearColoChangeInfo();
+            loadTexturesDisposable?.Dispose();
+            loadTexturesDisposable = new CompositeDisposable();
 
             this.changes = changes;
             this.textureLoader = textureLoader;
@@ -239,8 +241,8 @@ namespace Assets.Scripts.ColorArrangement
                         }
                     }
 
-                    // Each call disposes the previous load, so only the last target's textures are
-                    // sure to finish.
+                    // Each call adds its load to the running ones, so every target's textures can
+                    // finish.
                     StartLoadTextures(materialTextureSetList, textureURLList, token);
                     yield return null;
 
@@ -286,12 +288,9 @@ namespace Assets.Scripts.ColorArrangement
 
         private void StartLoadTextures(List<MaterialTextureURLSet> materialTextureList, List<string> textureList, CancellationToken token)
         {
-            loadTexturesDisposable?.Dispose();
-            loadTexturesDisposable = null;
-
             // Links the caller's token with the observable's own, so either cancelling or
             // disposing the subscription stops the load.
-            loadTexturesDisposable = Observable.FromCoroutineValue<Texture2DLoaderLoadedInfo>(innerToken =>
+            loadTexturesDisposable.Add(Observable.FromCoroutineValue<Texture2DLoaderLoadedInfo>(innerToken =>
                 {
                     CancellationTokenSource linkedSource = CancellationTokenSource.CreateLinkedTokenSource(token, innerToken);
                     return textureLoader.LoadAsync(textureList, true, linkedSource.Token);
@@ -305,7 +304,7 @@ namespace Assets.Scripts.ColorArrangement
                     {
                         info.SetTextureTo(material);
                     }
-                });
+                }));
         }
 
         /// <summary>
@@ -501,6 +500,10 @@ namespace Assets.Scripts.ColorArrangement
             {
                 // A code with no part bound through CodePartMappping leaves part null here.
                 var part = codePartDic[code];
+                if (part == null)
+                {
+                    continue;
+                }
                 List<ColorMaterialSet> colorSetList = codeColorMaterialDic[code];
 
                 Material material;
