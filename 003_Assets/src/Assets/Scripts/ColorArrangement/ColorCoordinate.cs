@@ -48,7 +48,7 @@ namespace Assets.Scripts.ColorArrangement
 
 		private SceneData sceneData;
 		public ITexture2DLoader textureLoader;
-		private IDisposable loadTexturesDisposable;
+		private CompositeDisposable loadTexturesDisposable;
 		public bool IsSupported { get; private set; }
 		public bool IsOn { get; private set; }
 
@@ -162,6 +162,9 @@ namespace Assets.Scripts.ColorArrangement
 			this.sceneData = sceneData;
 			this.jsonCoordinates = jsonCoordinates;
 
+			loadTexturesDisposable?.Dispose();
+			loadTexturesDisposable = new CompositeDisposable();
+
 			if (colorCoordinateMaterialDics != null)
 				colorCoordinateMaterialDics.Clear();
 			else
@@ -196,8 +199,8 @@ namespace Assets.Scripts.ColorArrangement
 					thisCoordinateMaterialDic.Add(buzaiColor.name, structCoordinate);
 				}
 
-				// Each call cancels the load started by the previous call, so when there are
-				// several schemes, only the last scheme's textures are sure to finish.
+				// Each scheme's load runs alongside the others; a new registration cancels them
+				// all.
 				StartLoadTextures(thisCoordinateMaterialDic, token);
 				colorCoordinateMaterialDics.Add(coordinate.name, thisCoordinateMaterialDic);
 			}
@@ -228,6 +231,9 @@ namespace Assets.Scripts.ColorArrangement
 			this.textureLoader = textureLoader;
 			this.sceneData = sceneData;
 			this.jsonCoordinates = jsonCoordinates;
+
+			loadTexturesDisposable?.Dispose();
+			loadTexturesDisposable = new CompositeDisposable();
 
 			//辞書を初期化
 			colorCoordinateMaterialDics_Naigai[0].Clear();
@@ -307,10 +313,7 @@ namespace Assets.Scripts.ColorArrangement
 		{
 			var texPathes = coodinateDic.Select(i => i.Value.texture_url).Distinct();
 
-			loadTexturesDisposable?.Dispose();
-			loadTexturesDisposable = null;
-
-			loadTexturesDisposable = Observable
+			loadTexturesDisposable.Add(Observable
 				.FromCoroutineValue<Texture2DLoaderLoadedInfo>(
 					(token2) =>
 					{
@@ -326,7 +329,7 @@ namespace Assets.Scripts.ColorArrangement
 					{
 						info.SetTextureTo(mat);
 					}
-				});
+				}));
 		}
 
 		/// <summary>
