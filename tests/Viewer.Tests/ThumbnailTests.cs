@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Scripts.Thumbnail;
+using VT = Assets.Scripts.Core.JsonData.JsonCamera.ViewType;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -21,7 +22,8 @@ namespace Viewer.Tests
         [Fact]
         public void PagesFromCameraJsonAndACameraMove()
         {
-            Load(world, new HouseData().With("camera.json", Cameras));
+            // A camera with no position is left out; the others page as before.
+            Load(world, new HouseData().With("camera.json", Cameras.Replace("]}", "," + Cam(VT.Appearance, "位置なし", "", "3,1.5,2.5", 3) + "]}")));
             Assert.True(MoveDone());
             Assert.Equal(new Vector3(3, 3, -12), Eye.transform.position);   // the main view
             // 2 slots: Appearance (the bird's-eye view left out), Inside by floor order, UserReg (the paging rules: JsonCameraSetPagingTests).

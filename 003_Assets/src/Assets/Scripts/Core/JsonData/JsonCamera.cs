@@ -109,9 +109,9 @@ namespace Assets.Scripts.Core.JsonData
         {
             // Takes only the first vector. Null-coalescing keeps any existing value, which is why
             // Create clears the fields first.
-            this.vposition = this.vposition ?? TypeConverter.ArrayToVector3(this.position)[0];
-            this.vto = this.vto ?? TypeConverter.ArrayToVector3(this.to)[0];
-            this.vup = this.vup ?? TypeConverter.ArrayToVector3(this.up)[0];
+            this.vposition = this.vposition ?? FirstVector(this.position);
+            this.vto = this.vto ?? FirstVector(this.to);
+            this.vup = this.vup ?? FirstVector(this.up);
 
             // An out-of-range angle is reset to 60, not clamped: 10 becomes 60, not 20.
             if (this.viewing_angle < VIEWING_ANGLE_MIN || VIEWING_ANGLE_MAX < this.viewing_angle)
@@ -120,6 +120,15 @@ namespace Assets.Scripts.Core.JsonData
             }
 
             return this;
+        }
+
+        private static Vector3? FirstVector(float[] values)
+        {
+            if (values == null || values.Length == 0)
+            {
+                return null;
+            }
+            return TypeConverter.ArrayToVector3(values)[0];
         }
 
         public JsonCamera Create()
