@@ -141,10 +141,10 @@ namespace Assets.Scripts.Core.JsonData
                 throw new System.InvalidOperationException(nameof(GetSharedThumbnailList));
             }
 
-            // ToDictionary throws on duplicate keys, so a type split into several pages, or two
-            // Inside pages with the same floor name, fails here; a null floor name also throws.
-            return this._PageCamerasList.ToDictionary(cameras => GetPageCamerasName(cameras),
-                cameras => cameras.AsEnumerable());
+            // Pages sharing a floor name, such as a type split into several pages, are merged
+            // under one key; a null floor name throws.
+            return this._PageCamerasList.GroupBy(cameras => GetPageCamerasName(cameras))
+                .ToDictionary(group => group.Key, group => group.SelectMany(cameras => cameras));
         }
 
         public JsonCamera GetStartViewCamera()
