@@ -163,7 +163,7 @@ namespace Assets.Scripts.Core
             // 位置が未登録、または、座標が室内のとき、true
             // NOTE: 外部ワールドの一部を室内と判定してしまう。比較的外壁に近い外部ワールドの室内への簡素な移動を
             //       違和感なく行えるようにするため、この仕様で良しとする
-            isInsideMode = CurrentSelfPosition.IsRegistered() && CurrentSelfPosition.IsInside(Camera.main.transform.position);
+            isInsideMode = !CurrentSelfPosition.IsRegistered() || CurrentSelfPosition.IsInside(Camera.main.transform.position);
             // Effects are locked here and unlocked in OnTransformCompleted; the two calls must
             // stay paired, or the AO and light locks under FuncKey.CameraMove stay held.
             LockEffectsOnMoving();
