@@ -52,9 +52,9 @@ namespace Assets.Scripts.Lib
 
         /// <summary>
         /// Pages are spread evenly over normalized 0..1; for example, 5 pages give 0.25 per page.
-        /// With a single page this divides by zero.
+        /// With a single page the whole range counts as one page.
         /// </summary>
-        private float PerPage { get { return 1f / (PageCount - 1); } }
+        private float PerPage { get { return PageCount > 1 ? 1f / (PageCount - 1) : 1f; } }
 
         private float TargetPosition
         {
