@@ -105,10 +105,9 @@ namespace Viewer.Tests
             Assert.Equal("Reload Dialog", world.Dialog.name);
         }
 
-        // The outcomes the code defines for bad input: not a zip, no app.json, no model.json → Load Error; OK closes it, tools shown.
+        // The outcomes the code defines for bad input: not a zip, no model.json → Load Error; OK closes it, tools shown.
         [Theory]
         [InlineData(null)]
-        [InlineData("app.json")]
         [InlineData("model.json")]
         public void BadFileShowsLoadError(string missing)
         {
@@ -122,13 +121,14 @@ namespace Viewer.Tests
             Assert.Equal(ToolShowMode.Show, ToolShowModeManager.Instance.Mode);
         }
 
-        // Data older than 1.2.1 gets the owner suffix "様邸", whatever plan.json says.
+        // Data older than 1.2.1 gets the owner suffix "様邸", whatever plan.json says; data with no app.json counts as 1.0.0.
         [Theory]
         [InlineData("1.2.0", "山田様邸")]
         [InlineData("1.2.1", "山田さま")]
+        [InlineData(null, "山田様邸")]
         public void OwnerSuffixOfOldData(string version, string owner)
         {
-            var house = new HouseData(version);
+            var house = version == null ? new HouseData().Without("app.json") : new HouseData(version);
             house.With("plan.json", Encoding(house.Entries["plan.json"]).Replace("様邸", "さま"));
             Assert.True(world.Load(house.Write()), string.Join("\n", world.Errors));
             Assert.Equal(owner, CurrentSelfPosition.ownerName);

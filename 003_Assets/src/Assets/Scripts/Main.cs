@@ -631,7 +631,7 @@ namespace Assets.Scripts {
       {
         appData = AccessData.FromJsonZipFile<JsonApp>(
             zipFilePath,
-            JsonManager.InAppResourceFileName);
+            JsonManager.InAppResourceFileName) ?? new JsonApp { data_version = "1.0.0" };
         // When app.json gives no object, the data is treated as version "1.0.0".
         var dataVersion = appData != null ? appData.data_version : "1.0.0";
 
