@@ -33,9 +33,14 @@ namespace Assets.Scripts
 
         private void OnEnable()
         {
-            // The handler is added on every enable and never removed, so each re-enable adds
-            // another subscription.
+            // The handler is added on every enable and removed on disable, so only one
+            // subscription exists at a time.
             Main.OnReadySceneData += OnReadySceneData;
+        }
+
+        private void OnDisable()
+        {
+            Main.OnReadySceneData -= OnReadySceneData;
         }
 
         private void OnReadySceneData(bool flag)
