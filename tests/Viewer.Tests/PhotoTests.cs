@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Assets.Scripts;
 using Assets.Scripts.Core;
+using Assets.Scripts.Config;
 using Assets.Scripts.Core.Utils;
 using UnityEngine;
 using UnityEngine.UI;
@@ -119,6 +120,13 @@ namespace Viewer.Tests
             Assert.Equal(new Vector3(k, k, 1), t.localScale);
             Assert.Equal(new Vector3(0, 0, 10), t.position);
             Assert.Equal(0f, t.localEulerAngles.z, 3);
+
+            // The background option off, then the photo wall on and off: the option's choice comes back.
+            ConfigWindow.Instance.OnPhotoSliderValueChanged(0);
+            scene.WallButton.OnClick();
+            Assert.True(scene.Photo.gameObject.activeSelf);
+            scene.WallButton.OnClick();
+            Assert.False(scene.Photo.gameObject.activeSelf);
         }
 
         public void Dispose() => scene.Dispose();

@@ -30,6 +30,7 @@ namespace Assets.Scripts.PhotoWall
         private HashSet<FuncKey> lockKeySet = new HashSet<FuncKey>();
 
         private bool prevJoyStickStatus = false;
+        private bool prevBackgroundEnabled = false;
 
         public bool isOn { get; private set; }
         public bool backgroundEnabled
@@ -119,13 +120,14 @@ namespace Assets.Scripts.PhotoWall
             }
             if (flag)
             {
+                prevBackgroundEnabled = backgroundEnabled;
                 StatusChange(true);
             }
             else
             {
                 // Leaving the mode restores the background choice kept from the option, rather
                 // than forcing it off.
-                StatusChange(backgroundEnabled);
+                StatusChange(prevBackgroundEnabled);
             }
             JoyStickStatusChange(flag);
             SingletonMonoBehaviour<MessagePopup>.Instance.Play((flag) ? POPUP : "", 1.0f);
