@@ -40,13 +40,16 @@ namespace Assets.Scripts.Platform.Network
             {
                 yield return request.SendWebRequest();
 
-                foreach (KeyValuePair<string, string> t in request.GetResponseHeaders())
+                Dictionary<string, string> headers = request.GetResponseHeaders();
+                if (headers != null)
                 {
-                    DebugWindow.Logging.Debug(t.Key + " : " + t.Value);
+                    foreach (KeyValuePair<string, string> t in headers)
+                    {
+                        DebugWindow.Logging.Debug(t.Key + " : " + t.Value);
+                    }
                 }
 
-                // Unlike the response-headers loop above, this call allows a missing header and
-                // returns null.
+                // This call allows a missing header and returns null.
                 string content_length = request.GetResponseHeader("Content-Length");
                 if (content_length == null)
                 {
