@@ -82,9 +82,8 @@ namespace Assets.Scripts.PostProcess
         {
             foreach (var postProcessSetting in settings)
             {
-                // break, not continue, so a null entry stops the loop and later entries are
-                // neither enabled nor disabled.
-                if (postProcessSetting == null) break;
+                // A null entry is skipped so that later entries are still enabled or disabled.
+                if (postProcessSetting == null) continue;
 
                 if (postProcessSetting == setting)
                 {
