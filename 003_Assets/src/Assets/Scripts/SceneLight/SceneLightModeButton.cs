@@ -31,9 +31,13 @@ namespace Assets.Scripts.SceneLight
             button.interactable = false;
         }
 
+        private void OnDestroy()
+        {
+            Dispose();
+        }
+
         /// <summary>
-        /// Unity does not call Dispose, so the static event handlers stay attached unless the owner
-        /// calls it.
+        /// Unity does not call Dispose, so OnDestroy calls it to detach the static event handlers.
         /// </summary>
         public void Dispose()
         {
