@@ -76,8 +76,9 @@ namespace Assets.Scripts
         private void UpdateMove()
         {
             // A missing executor counts as finished.
-            var isEnd = moveExecutor?.UpdateMove(this) ?? true;
-            if (isEnd)
+            var executor = moveExecutor;
+            var isEnd = executor?.UpdateMove(this) ?? true;
+            if (isEnd && moveExecutor == executor)
             {
                 EndMove();
             }
