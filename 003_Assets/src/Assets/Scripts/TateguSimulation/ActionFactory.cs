@@ -24,6 +24,7 @@ namespace Assets.Scripts.TateguSimulation
         public void Clear()
         {
             this.actionInfo = null;
+            this.actionUnitDic.Clear();
         }
 
         /// <summary>
