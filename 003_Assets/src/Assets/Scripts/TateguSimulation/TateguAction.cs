@@ -348,8 +348,23 @@ namespace Assets.Scripts.TateguSimulation
                 newVertices[i] = RotateVertex(uVectorZ, vertex, deltaDegree.z);
             }
 
+            Quaternion normalRotation = Quaternion.AngleAxis(-1 * deltaDegree.z, uVectorZ) *
+                                        Quaternion.AngleAxis(-1 * deltaDegree.y, uVectorY) *
+                                        Quaternion.AngleAxis(-1 * deltaDegree.x, uVectorX);
+            Vector3[] newNormals = filter.mesh.normals;
+            for (int i = 0; i < newNormals.Length; i++)
+            {
+                newNormals[i] = normalRotation * newNormals[i];
+            }
+
             filter.mesh.vertices = newVertices;
+            filter.mesh.normals = newNormals;
+            Mesh oldColliderMesh = meshCollider.sharedMesh;
             meshCollider.sharedMesh = null;
+            if (oldColliderMesh != null && oldColliderMesh.name == "MyMesh")
+            {
+                UnityEngine.Object.Destroy(oldColliderMesh);
+            }
             meshCollider.sharedMesh = CreateMesh(filter.mesh, newVertices);
         }
 
@@ -417,7 +432,12 @@ namespace Assets.Scripts.TateguSimulation
             }
 
             filter.mesh.vertices = newVertices;
+            Mesh oldColliderMesh = meshCollider.sharedMesh;
             meshCollider.sharedMesh = null;
+            if (oldColliderMesh != null && oldColliderMesh.name == "MyMesh")
+            {
+                UnityEngine.Object.Destroy(oldColliderMesh);
+            }
             meshCollider.sharedMesh = CreateMesh(filter.mesh, newVertices);
         }
 
