@@ -98,6 +98,7 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public RenderTexture(int width, int height, int depth) { Size(width, height); }
         public bool Create() => true;
+        public void Release() { }
     }
 
     public static class Graphics

@@ -118,12 +118,12 @@ namespace Assets.Scripts.Thumbnail
 		}
 
 		/// <summary>
-		/// Disposes the set but leaves the reference in place; the rebuild that follows still reads
-		/// it.
+		/// Disposes the set and drops the reference before the rebuild that follows.
 		/// </summary>
 		public void Clear()
 		{
 			JsonCameraSet?.Dispose();
+			JsonCameraSet = null;
 			ApplyJsonCameraSetToData();
 		}
 
@@ -139,6 +139,14 @@ namespace Assets.Scripts.Thumbnail
 		private void ApplyJsonCameraSetToData()
 		{
 			// キャッシュをすべて破棄して、カメラ情報を再構築
+			foreach (var tex in _TexInfos.Values)
+			{
+				if (tex != null)
+				{
+					tex.Release();
+					Destroy(tex);
+				}
+			}
 			_TexInfos = TexDictionary.CreateFrom(JsonCameraSet, _MainThumbnail?.Image?.rectTransform.sizeDelta ?? Vector2.zero);
 
 			// While inactive, the view is rebuilt later by OnEnable instead.
