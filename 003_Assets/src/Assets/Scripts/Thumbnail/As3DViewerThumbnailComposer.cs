@@ -273,7 +273,7 @@ namespace Assets.Scripts.Thumbnail
 		}
 
 		/// <summary>
-		/// Returns whatever the library returns, which is always false even when the camera moves.
+		/// Returns whether a matching camera was found and the camera moved.
 		/// </summary>
 		public bool MoveMainCameraToGaikanThumbnail(Vector3 dir, bool directMove)
 		{

@@ -58,7 +58,7 @@ namespace Assets.Scripts.Thumbnail
 				viewing_angle = camera.viewing_angle,
 				aori = hasBirdEye == false
 			}, directMove);
-			return false;
+			return true;
 		}
 	}
 }
