@@ -154,6 +154,17 @@ namespace Assets.Scripts.Thumbnail
                 //サムネ画像をreadonlyで持つ(スライド方式のため)
                 //それに伴い、一度のサムネ生成を一箇所にしてそこから作る
                 var imageSize = SharedThumbnail.Instance.SubThumbnails[0].Image.rectTransform.sizeDelta;
+                if (this.texDic != null)
+                {
+                    foreach (var oldTex in this.texDic.Values)
+                    {
+                        if (oldTex != null)
+                        {
+                            oldTex.Release();
+                            Destroy(oldTex);
+                        }
+                    }
+                }
                 // ToDictionary throws if the same camera appears in more than one list, so each
                 // camera must be listed once.
                 this.texDic = targetCams.SelectMany(i => i.Value.AsEnumerable()).ToDictionary(
