@@ -36,6 +36,11 @@ namespace Assets.Scripts.TreasureHunt
             treasureObjectManager.UpdateTreasureFound -= OnUpdateTreasureFound;
         }
 
+        private void OnDestroy()
+        {
+            TreasureHuntSearch.SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         private void OnSubPhaseChanged(object sender, TreasureHuntSearchPhase e)
         {
             switch (e)
