@@ -21,6 +21,11 @@ namespace Assets.Scripts.TreasureHunt
             TreasureHuntSearch.SubPhaseChanged += OnSubPhaseChanged;
         }
 
+        private void OnDestroy()
+        {
+            TreasureHuntSearch.SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         private void OnSubPhaseChanged(object sender, TreasureHuntSearchPhase e)
         {
             // Hides this view in timed rounds; TreasureHuntLimitTimeView uses the opposite test,
