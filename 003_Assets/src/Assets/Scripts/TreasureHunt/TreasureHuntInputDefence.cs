@@ -20,6 +20,11 @@ namespace Assets.Scripts.TreasureHunt
 
         }
 
+        private void OnDestroy()
+        {
+            TreasureHuntSearch.SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         private void OnSubPhaseChanged(object sender, TreasureHuntSearchPhase e)
         {
             switch (e)
