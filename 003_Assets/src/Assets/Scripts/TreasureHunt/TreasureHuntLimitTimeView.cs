@@ -27,6 +27,11 @@ namespace Assets.Scripts.TreasureHunt
             TreasureHuntSearch.SubPhaseChanged += OnSubPhaseChanged;
         }
 
+        private void OnDestroy()
+        {
+            TreasureHuntSearch.SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         private void OnSubPhaseChanged(object sender, TreasureHuntSearchPhase e)
         {
             // Shown only when a limit is set; a limit of zero uses the elapsed-time view instead.
