@@ -86,6 +86,11 @@ namespace Assets.Scripts.TreasureHunt
 
         }
 
+        private void OnDestroy()
+        {
+            SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         void OnEnable()
         {
             treasureObjectManager.UpdateTreasureFound += OnUpdateTreasureFound;
