@@ -69,6 +69,11 @@ namespace Assets.Scripts.TreasureHunt
             limitTimeView.HurryTime -= OnHurryTime;
         }
 
+        void OnDestroy()
+        {
+            TreasureHuntSearch.SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         private void OnSubPhaseChanged(object sender, TreasureHuntSearchPhase e)
         {
             switch (e)
