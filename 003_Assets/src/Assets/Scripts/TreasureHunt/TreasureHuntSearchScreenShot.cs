@@ -13,6 +13,11 @@ namespace Assets.Scripts.TreasureHunt
             TreasureHuntSearch.SubPhaseChanged += OnSubPhaseChanged;
         }
 
+        private void OnDestroy()
+        {
+            TreasureHuntSearch.SubPhaseChanged -= OnSubPhaseChanged;
+        }
+
         private void OnSubPhaseChanged(object sender, TreasureHuntSearchPhase e)
         {
             if(e == TreasureHuntSearchPhase.FoundAll)
