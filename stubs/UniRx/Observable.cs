@@ -1,4 +1,4 @@
-// Stands in for UniRx's Observable factories and operators, ObservableExtensions, DisposableExtensions, CompositeDisposable, Unit and FrameCountType.
+// Stands in for UniRx's Observable factories and operators, ObservableExtensions, DisposableExtensions, CompositeDisposable, Disposable, Unit and FrameCountType.
 // Plain operators hand on to System.Reactive; timers run on the main-thread scheduler; frame-driven ones on the player loop.
 using System;
 using System.Collections;
@@ -154,6 +154,11 @@ namespace UniRx
         readonly System.Reactive.Disposables.CompositeDisposable inner = new System.Reactive.Disposables.CompositeDisposable();
         public void Add(IDisposable item) => inner.Add(item);
         public void Dispose() => inner.Dispose();
+    }
+
+    public static class Disposable
+    {
+        public static IDisposable Create(Action dispose) => System.Reactive.Disposables.Disposable.Create(dispose);
     }
 
     public static class DisposableExtensions

@@ -58,9 +58,9 @@ namespace Assets.Scripts
 			screen.Transformed += OnTransformed;
 			screen.TransformCompleted += OnTransformCompleted;
 
-			// The subject is static and is created only once. Buffering by EveryUpdate collects
-			// every signal from one frame, so OnInput fires at most once per frame however many
-			// inputs arrived.
+			// The subject is static and lives as long as the object that created it. Buffering by
+			// EveryUpdate collects every signal from one frame, so OnInput fires at most once per
+			// frame however many inputs arrived.
 			if (inputSubject == null)
 			{
 				inputSubject = new Subject<Unit>();
@@ -71,6 +71,9 @@ namespace Assets.Scripts
 					{
 						OnInput?.Invoke();
 					}).AddTo(this);
+
+				var created = inputSubject;
+				Disposable.Create(() => { if (inputSubject == created) inputSubject = null; }).AddTo(this);
 			}
 
 
