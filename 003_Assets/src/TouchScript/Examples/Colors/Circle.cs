@@ -49,7 +49,7 @@ namespace TouchScript.Examples.Colors
             ng.transform.SetParent(transform.parent);
             ng.transform.localPosition = transform.localPosition;
             ng.transform.localRotation = transform.localRotation;
-            ng.transform.localScale = new Vector3(r, 1, r);
+            ng.transform.localScale = new Vector3(r, r, 1);
             ng.GetComponent<Renderer>().sharedMaterial.color = nc;
 
             // Called after the clone is made, so this object is still valid as the template.
