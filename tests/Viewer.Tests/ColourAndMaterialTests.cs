@@ -14,7 +14,7 @@ using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
 {
-    // Issue 9: colour change, colour coordinate, material mode, room lights, translucent house, each from its button or input handler.
+    // Colour change, colour coordinate, material mode, room lights, translucent house, each from its button or input handler.
     [Collection("Viewer")]
     public class ColourAndMaterialTests : IDisposable
     {

@@ -13,7 +13,7 @@ using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
 {
-    // QR code, sample and deep-link download (issue 12): against the content server stand-in (stubs/ContentServer) on a free port.
+    // QR code, sample and deep-link download: against the content server stand-in (stubs/ContentServer) on a free port.
     [Collection("Viewer")]
     public sealed class DownloadTests : IDisposable
     {

@@ -14,7 +14,7 @@ using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
 {
-    // Extends the kit for the jobs at the viewer's edge (issue 12): waiting on real time, dialogs, the file-access helper's dialog.
+    // Extends the kit for the jobs at the viewer's edge: waiting on real time, dialogs, the file-access helper's dialog.
     static class Edge
     {
         // Runs frames until the condition holds or the seconds are spent (HTTP and the helper take real time).
@@ -45,7 +45,7 @@ namespace Viewer.Tests
         public static bool CancelDialog(string window) => HelperDialog.Cancel(window, Frame);
     }
 
-    // The photo wall's part of the scene (card "Photo wall and background photo"), made fresh for each test and destroyed after.
+    // The photo wall's part of the scene, made fresh for each test and destroyed after.
     sealed class PhotoScene : IDisposable
     {
         public readonly Camera BackgroundCamera;

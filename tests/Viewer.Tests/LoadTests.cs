@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    // The load job (card 1): each way in, then the outcomes and rules on its path.
+    // The load job: each way in, then the outcomes and rules on its path.
     [Collection("Viewer")]
     public class LoadTests
     {

@@ -11,7 +11,7 @@ using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
 {
-    // Background photo (issue 12, card "Photo wall and background photo"): through the real helper (--select --image) under Xvfb.
+    // Background photo: through the real helper (--select --image) under Xvfb.
     [Collection("Viewer")]
     public sealed class PhotoTests : IDisposable
     {

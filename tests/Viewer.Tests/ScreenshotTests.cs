@@ -8,7 +8,7 @@ using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
 {
-    // Screenshot save (issue 12, card "Screenshot save"): a JPEG of the screen's size, its path from the real helper (--save).
+    // Screenshot save: a JPEG of the screen's size, its path from the real helper (--save).
     [Collection("Viewer")]
     public class ScreenshotTests
     {

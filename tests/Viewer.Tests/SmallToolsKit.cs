@@ -12,7 +12,7 @@ using static Viewer.Tests.ViewerWorld;
 
 namespace Viewer.Tests
 {
-    // Additions to the kit for the smaller tools (issue 13): the scene parts they read, made once and shared.
+    // Additions to the kit for the smaller tools: the scene parts they read, made once and shared.
     static class SmallToolsKit
     {
         // The scene's one T (a singleton): the live one, else made.
@@ -23,7 +23,7 @@ namespace Viewer.Tests
         }
 
         // The config window with all its sliders and labels, each slider wired to its handler as the scene wires it.
-        // Fields that are already set (by the kit or another issue's test) are kept; the photo slider's handler is the photo wall's.
+        // Fields that are already set (by the kit or another test) are kept; the photo slider's handler is the photo wall's.
         public static ConfigWindow Config()
         {
             var cw = ConfigWindow.Instance;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    // Door/window actions: a tap on a part runs its tateguaction.json action (card "Door/window actions").
+    // Door/window actions: a tap on a part runs its tateguaction.json action.
     [Collection("Viewer")]
     public class TateguTests : System.IDisposable
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    // The treasure hunt on a loaded house (card "Treasure hunt"); its objects are made once per process, as its scene holds them.
+    // The treasure hunt on a loaded house; its objects are made once per process, as its scene holds them.
     [Collection("Viewer")]
     public class TreasureHuntTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    // VR mode's switch with no headset: the XR stand-in has no display, so XR does not start (card "VR mode").
+    // VR mode's switch with no headset: the XR stand-in has no display, so XR does not start.
     [Collection("Viewer")]
     public class VRModeTests
     {
