@@ -125,7 +125,7 @@ namespace InsMan.Tests
             var huge = Product(Config.GetInstallerVer());
             huge.dataList[0].dataPath[0].fileSize = 1e12;
             Config.DebugMode = true;
-            Assert.Equal("", Install.CheckInstallFreeSpaceTaskAsync(new List<InstallProduct> { huge }, InstallMode.New).ToString());
+            Assert.Equal("", Install.CheckInstallFreeSpace(new List<InstallProduct> { huge }, InstallMode.New).ToString());
         }
     }
 }

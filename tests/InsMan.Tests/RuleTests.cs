@@ -69,14 +69,14 @@ namespace InsMan.Tests
             };
             var list = new List<InstallProduct> { product };
             var root = Path.GetPathRoot(Dir);
-            var message = Install.CheckInstallFreeSpaceTaskAsync(list, InstallMode.New).ToString();
+            var message = Install.CheckInstallFreeSpace(list, InstallMode.New).ToString();
             Assert.StartsWith($"{root}ドライブの空き容量が", message);
             Assert.Contains("不足しています。", message);
             Assert.Contains("カスタムインストール", message);
-            Assert.DoesNotContain("カスタムインストール", Install.CheckInstallFreeSpaceTaskAsync(list, InstallMode.New, null, false).ToString());
+            Assert.DoesNotContain("カスタムインストール", Install.CheckInstallFreeSpace(list, InstallMode.New, null, false).ToString());
 
             product.dataList[0].dataPath[0].fileSize = 1;
-            Assert.Equal("", Install.CheckInstallFreeSpaceTaskAsync(list, InstallMode.New).ToString());
+            Assert.Equal("", Install.CheckInstallFreeSpace(list, InstallMode.New).ToString());
         }
     }
 }

@@ -665,13 +665,13 @@ namespace InsMan.Cmn
             // スタンドアロン版だと、MsiActionのパスのために本体のコピーが必要。
             var path = CopyCpuInfoInstaller();  // 本体コピーしないとこの内容が死ぬからそんときはアンインストール情報も死ぬ
 
-            var aknstr = string.Format("{0} /{1} {2}",
+            var uninstallCommand = string.Format("{0} /{1} {2}",
                 path,
                 Enum.GetName(typeof(CommandKey), CommandKey.UninstallProductId),
-                100
+                (int)ProductShape.CpuInfo
                 );
             
-            return WinCtrl.RegUninstallInfo(updaterinstalledpath, aknstr, ProductShape.CpuInfo);
+            return WinCtrl.RegUninstallInfo(updaterinstalledpath, uninstallCommand, ProductShape.CpuInfo);
         }
         public static bool RegUninstallCpuInfo()
         {
@@ -681,13 +681,13 @@ namespace InsMan.Cmn
             // スタンドアロン版だと、MsiActionのパスのために本体のコピーが必要。
             var path = Path.Combine(Config.InstalledAppDataPath(ProductShape.Non), Config.InstallerModuleName());  // クラウドで残っているファイルは更新系だけ
 
-            var aknstr = string.Format("{0} /{1} {2}",
+            var uninstallCommand = string.Format("{0} /{1} {2}",
                 path,
                 Enum.GetName(typeof(CommandKey), CommandKey.UninstallProductId),
-                100
+                (int)ProductShape.CpuInfo
                 );
 
-            return WinCtrl.RegUninstallInfo(updaterinstalledpath, aknstr, ProductShape.CpuInfo);
+            return WinCtrl.RegUninstallInfo(updaterinstalledpath, uninstallCommand, ProductShape.CpuInfo);
         }
         public static bool UnRegUninstallCpuInfo()
         {

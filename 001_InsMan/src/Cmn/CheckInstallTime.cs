@@ -83,7 +83,7 @@ namespace InsMan.Cmn
                     double extractSize = products.Select(pro => Install.CheckDataFileSize(pro, Install.CheckDataFileMode.ExtractSize)).Sum();
                     // Only 70% of the summed download size is counted. For example, 100 MB of
                     // download data is estimated as 70 MB.
-                    double dowMByte = ByteToMByte((double)downloadSize * 0.7);
+                    double dowMByte = ByteToMByte(downloadSize * 0.7);
                     // In local install mode the download part is zero, and its line is left out of
                     // the text below.
                     if (localInstallMode) { dowMByte = 0; }

@@ -904,8 +904,8 @@ namespace InsMan.Cmn
             var installedAppPath = Path.Combine(Path.GetDirectoryName(installed), "program", "PMAGIC_P.exe");
             if (!System.IO.File.Exists(installedAppPath)) { return false; }
             var version = FileVersionInfo.GetVersionInfo(installedAppPath);
-            int currentMinorVer = version.FileMajorPart;
-            if (currentMinorVer <= 11) { { return true; } }
+            int currentMajorVer = version.FileMajorPart;
+            if (currentMajorVer <= 11) { { return true; } }
             else { return false; }
         }
 
@@ -999,9 +999,9 @@ namespace InsMan.Cmn
             var checkList = new List<InstallProduct>(list);
             PRContents.AddPRInstallContentsList(ref checkList, installablePRContentsList, false);
 
-            return Install.CheckInstallFreeSpaceTaskAsync(checkList, mode, null, false);
+            return Install.CheckInstallFreeSpace(checkList, mode, null, false);
         }
-        public static StringBuilder CheckInstallFreeSpaceTaskAsync(List<InstallProduct> list, InstallMode mode, OverwriteSettingPaths overwritePaths = null, bool appendErrorMsg = true)
+        public static StringBuilder CheckInstallFreeSpace(List<InstallProduct> list, InstallMode mode, OverwriteSettingPaths overwritePaths = null, bool appendErrorMsg = true)
         {
             if (Config.DebugMode) return new StringBuilder();
 
@@ -1143,7 +1143,7 @@ namespace InsMan.Cmn
             foreach (AD1SettingDir item in Enum.GetValues(typeof(AD1SettingDir)))
             {
                 var dirValue = (int)item;
-                if (dirValue < 8 || 10 < dirValue)
+                if (dirValue < (int)AD1SettingDir.EXES || (int)AD1SettingDir.PARTSBMP < dirValue)
                 {
                     var copyTargetFolder = Enum.GetName(typeof(AD1SettingDir), item);
                     var fromPath = Path.Combine(ad1RootPath, copyTargetFolder);

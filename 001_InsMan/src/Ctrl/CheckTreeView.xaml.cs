@@ -102,10 +102,10 @@ namespace InsMan.Ctrl
 
         private void SelectionChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            CheckTreeSource olditem = e.NewValue as CheckTreeSource;
-            if (olditem != null)
+            CheckTreeSource newItem = e.NewValue as CheckTreeSource;
+            if (newItem != null)
             {
-                olditem.IsSelected = false;
+                newItem.IsSelected = false;
             }
         }
 

@@ -277,7 +277,7 @@ namespace InsMan.InsPage
             {
                 // 修復なら解凍データのスペースチェックは不要（モードを渡せばGetNeedFileSizeが外す）
                 // スペースチェック
-                var spaceErrs = Install.CheckInstallFreeSpaceTaskAsync(products, this.Mode);
+                var spaceErrs = Install.CheckInstallFreeSpace(products, this.Mode);
                 // An empty result means there is enough space everywhere; any text stops the
                 // install and is shown to the user.
                 if (0 < spaceErrs.Length)

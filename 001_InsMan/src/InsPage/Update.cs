@@ -146,9 +146,9 @@ namespace InsMan.InsPage
 		{
 			foreach (var data in installContentsList)
 			{
-				// An entry with dataId 9 decides whether manufacturer fittings content is added at
+				// An As_Tx_Tategu_All entry decides whether manufacturer fittings content is added at
 				// all.
-				if (data.dataId == 9)
+				if (data.DataIdShape == DataShape.As_Tx_Tategu_All)
 				{
 					return true;
 				}
