@@ -87,11 +87,11 @@ namespace Assets.Scripts
             {
                 return 0;
             }
-            float angle = start.x * target.x + start.y * target.y;
+            float dot = start.x * target.x + start.y * target.y;
             float length = Mathf.Sqrt((Mathf.Pow(start.x, 2) + Mathf.Pow(start.y, 2)) * (Mathf.Pow(target.x, 2) + Mathf.Pow(target.y, 2)));
             // The cosine is clamped to [-1, 1] because rounding can push it slightly out of range,
             // which would make Acos return NaN.
-            return Mathf.Acos(Mathf.Clamp(angle / length, -1, 1)) * (180 / Mathf.PI);
+            return Mathf.Acos(Mathf.Clamp(dot / length, -1, 1)) * Mathf.Rad2Deg;
         }
 
         private float GetAngleDirection(Vector2 start, Vector2 target)

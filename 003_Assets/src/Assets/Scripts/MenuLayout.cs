@@ -82,7 +82,6 @@ namespace Assets.Scripts
                     throw new InvalidOperationException(string.Format("Invalid alignment({0})", alignment));
             }
 
-            Vector2 translatedUnitDirection = unitDirection;
             Vector2 downPosition = padding.top * Vector2.down;
             float currentPosition = padding.side;
 
@@ -93,7 +92,7 @@ namespace Assets.Scripts
                 Rect rect = rectTransform.rect;
                 // Example: with side 10, spacing 5 and widths 100 and 80, the x offsets are 10 and
                 // 115, mirrored to negative values for RIGHT.
-                rectTransform.anchoredPosition = (currentPosition * translatedUnitDirection) + downPosition;
+                rectTransform.anchoredPosition = (currentPosition * unitDirection) + downPosition;
                 currentPosition += rect.width + spacing;
             }
         }

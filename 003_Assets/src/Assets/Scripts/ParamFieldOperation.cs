@@ -38,10 +38,10 @@ namespace Assets.Scripts
                 r = 0;
             }
 
-            PhotoWallPXparam.GetComponent<Text>().text = x.ToString();
-            PhotoWallPYparam.GetComponent<Text>().text = y.ToString();
-            PhotoWallRparam.GetComponent<Text>().text = r.ToString();
-            PhotoWallSparam.GetComponent<Text>().text = s.ToString();
+            PhotoWallPXparam.text = x.ToString();
+            PhotoWallPYparam.text = y.ToString();
+            PhotoWallRparam.text = r.ToString();
+            PhotoWallSparam.text = s.ToString();
         }
     }
 }

@@ -320,7 +320,7 @@ namespace Assets.Scripts.ColorArrangement
 						// The load stops when either the caller's token or the subscription is
 						// cancelled.
 						var cancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, token2);
-						return textureLoader.LoadAsync(texPathes, cache: true, cancelTokenSource.Token);
+						return textureLoader.LoadAsync(texPathes, compress: true, cancelTokenSource.Token);
 					}, true)
 				.Subscribe(info =>
 				{

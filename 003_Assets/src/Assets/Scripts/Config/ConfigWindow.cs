@@ -137,7 +137,7 @@ namespace Assets.Scripts.Config {
       var enable = JoyStickSwitch.Instance.isEnable;
       // The synced option only applies while the joystick is on, so it is dimmed to half alpha
       // otherwise.
-      var a = enable ? 1.0f : 0.5f;
+      var a = enable ? 1.0f : ColA_Disable;
       this.joypadSyncedSlider.interactable = enable;
       this.joypadSyncedSlider.SetFillColorA(a);
       this.joypadSyncedText.SetColorA(a);

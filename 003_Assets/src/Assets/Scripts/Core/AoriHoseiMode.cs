@@ -67,7 +67,7 @@ namespace Assets.Scripts.Core{
 			    mainCamera.ResetProjectionMatrix();
                 // Restores the pitch from the current frustum centre, which includes shifts added
                 // later by TransformWithAori.
-                mainCamera.transform.RotateAround(mainCamera.transform.position, mainCamera.transform.right, -AoriAngleDeg() * Mathf.Rad2Deg);
+                mainCamera.transform.RotateAround(mainCamera.transform.position, mainCamera.transform.right, -AoriAngleRad() * Mathf.Rad2Deg);
             }
 		}
 
@@ -213,7 +213,7 @@ namespace Assets.Scripts.Core{
 	    {
             return Camera.main.nearClipPlane * Mathf.Tan(radian);
 	    }
-		static float AoriAngleDeg()
+		static float AoriAngleRad()
 		{
 		    return Mathf.Atan2(aoriCenter, Camera.main.nearClipPlane);
 		}

@@ -9,6 +9,6 @@ namespace Assets.Scripts.Core
     /// </summary>
     public interface ITexture2DLoader
     {
-        IEnumerator LoadAsync(IEnumerable<string> pathes, bool cache, CancellationToken token);
+        IEnumerator LoadAsync(IEnumerable<string> pathes, bool compress, CancellationToken token);
     }
 }

@@ -14,7 +14,7 @@ namespace Assets.Scripts.Core
 {
     internal class ImageUserInput : IUserInputTarget
     {
-        private ImageUserInput.EditMode EM;
+        private ImageUserInput.EditMode editMode;
 
         public void OnMouseThridButtonPressed()
         {
@@ -92,7 +92,7 @@ namespace Assets.Scripts.Core
         /// </summary>
         public void OnTransformCompleted(GameObject sender, ScreenTransformGesture info)
         {
-            EM = EditMode.None;
+            editMode = EditMode.None;
             var th = new TranslucentHouse();
             th.SetTranslucentModeOn(false);
         }
@@ -118,9 +118,9 @@ namespace Assets.Scripts.Core
                     if(!Input.GetMouseButtonUp(0) && !Input.GetMouseButtonUp(2)) {
                         // A one-pointer drag rotates only when no other edit is active, so
                         // leftover motion after a pinch or pan does not rotate the view.
-                        if (EM == EditMode.None || EM == EditMode.Rotate) {
+                        if (editMode == EditMode.None || editMode == EditMode.Rotate) {
                             SingletonMonoBehaviour<ImageRotation>.Instance.ImageRotate(pointer_a.Position, info.DeltaPosition.x, info.DeltaPosition.y);
-                            EM = EditMode.Rotate;
+                            editMode = EditMode.Rotate;
                         }
                     }
                 }
@@ -141,7 +141,7 @@ namespace Assets.Scripts.Core
                         Vector2 delta = (delta_a + delta_b) * 0.5f;
                         SingletonMonoBehaviour<ImageTranslation>.Instance.ImageTranslate(delta);
 
-                        EM = EditMode.Translate;
+                        editMode = EditMode.Translate;
                         return;
                     }
                 }
@@ -152,7 +152,7 @@ namespace Assets.Scripts.Core
                     // The zoom amount is the change in finger spacing, in pixels; it is positive
                     // when the fingers spread apart.
                     SingletonMonoBehaviour<ImageExpansion>.Instance.ImageExpand(len_a - len_b);
-                    EM = EditMode.Expand;
+                    editMode = EditMode.Expand;
                 }
             }
         }

@@ -26,8 +26,8 @@ namespace Assets.Scripts.Core
             Billboard billboard_data = new Billboard();
 
             string mesh_code = string.Empty;
+            bool is_component = false;
             bool is_part = false;
-            bool is_part2 = false;
             bool is_billboard = false;
             bool is_mesh_code = false;
 
@@ -35,8 +35,8 @@ namespace Assets.Scripts.Core
             // the tap only reaches the color check below, which then does nothing.
             if (Main.Instance.SceneData != null)
             {
-                is_part = Main.Instance.SceneData.GetComponentDataFromGameObject(ref component_data, sender);
-                is_part2 = Main.Instance.SceneData.GetPartDataFromGameObject(ref part_data, sender);
+                is_component = Main.Instance.SceneData.GetComponentDataFromGameObject(ref component_data, sender);
+                is_part = Main.Instance.SceneData.GetPartDataFromGameObject(ref part_data, sender);
                 is_billboard = Main.Instance.SceneData.GetBillboardDataFromGameObject(ref billboard_data, sender);
                 is_mesh_code = Main.Instance.SceneData.GetMeshCodeFromGameObject(ref mesh_code, sender);
             }
@@ -53,7 +53,7 @@ namespace Assets.Scripts.Core
 
             }
             //Part
-            else if (is_part && is_part2)
+            else if (is_component && is_part)
             {
                 // Part.BaseMaterialNone shows as an empty cell rather than as an id with no
                 // description.

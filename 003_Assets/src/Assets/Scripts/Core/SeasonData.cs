@@ -127,7 +127,7 @@ namespace Assets.Scripts.Core
             {
                 // Day = int(d + a*(y-1900) - int((y-1900)/4)). For example, in 2024: 21.4471 +
                 // 0.242194*124 - 31 = 20.48, which truncates to 20 (March 20).
-                return (int)(d + a * (y - 1900) - (int)( (y-1900) / 4));
+                return (int)(d + a * (y - 1900) - (y - 1900) / 4);
             }
         }
     }

@@ -115,11 +115,11 @@ namespace Assets.Scripts.TreasureHunt
 				return new[] { floor };
 			}
 			// ランダムな宝データを生成
-			JsonTreasureHuntData.Floor.Treasure[] GetTreasures(int g)
+			JsonTreasureHuntData.Floor.Treasure[] GetTreasures(int count)
 			{
-				var transform = TreasureHunt.GetStartPosition();
-				var pos = transform.vposition ?? Vector3.zero;
-				var forward = (transform.vto ?? Vector3.zero) - pos;
+				var startCamera = TreasureHunt.GetStartPosition();
+				var pos = startCamera.vposition ?? Vector3.zero;
+				var forward = (startCamera.vto ?? Vector3.zero) - pos;
 				// If vto is missing or equals vposition, forward becomes zero and every chest
 				// clusters around pos itself.
 				forward.Normalize();
@@ -137,7 +137,7 @@ namespace Assets.Scripts.TreasureHunt
 					treasure.message = "発見！";
 					return treasure;
 				}
-				return Enumerable.Range(0, g).Select(GetTreasure).ToArray();
+				return Enumerable.Range(0, count).Select(GetTreasure).ToArray();
 			}
 			//床データのリストから床データを作成
 			return new JsonTreasureHuntData

@@ -28,7 +28,7 @@ namespace Assets.Scripts.VRMode
     private GameObject laser;
     private Transform laserTransform;
     private RaycastHit laserHit;
-    private int excludeLayer = 65535;  // デフォルト値でLayer0～15がrayの反応対象
+    private int raycastLayerMask = 65535;  // デフォルト値でLayer0～15がrayの反応対象
 
     private SteamVR_Input_Sources Controller;
 
@@ -63,7 +63,7 @@ namespace Assets.Scripts.VRMode
       }
 
       // 常にレイキャスト
-      Physics.Raycast(trackedObj.gameObject.transform.position, transform.forward, out laserHit, 30f, excludeLayer);
+      Physics.Raycast(trackedObj.gameObject.transform.position, transform.forward, out laserHit, 30f, raycastLayerMask);
 
       if (IsActive)
       {
@@ -162,8 +162,8 @@ namespace Assets.Scripts.VRMode
       }
 
       // 現在のモードに合わせたレーザー色を決める
-      PointerColorType type = (PointerColorType)(SingletonMonoBehaviour<VRTateguSimulation>.Instance?.isAvailable() == true ? PointerColorType.TateguSimulation
-        : SingletonMonoBehaviour<ColorChange>.Instance?.IsOn == true ? PointerColorType.ColorChange : PointerColorType.Default);
+      PointerColorType type = SingletonMonoBehaviour<VRTateguSimulation>.Instance?.isAvailable() == true ? PointerColorType.TateguSimulation
+        : SingletonMonoBehaviour<ColorChange>.Instance?.IsOn == true ? PointerColorType.ColorChange : PointerColorType.Default;
 
       // The colour list is indexed by the enum value. A short list falls back to entry 0, so the
       // list needs at least one entry.

@@ -14,7 +14,7 @@ namespace Assets.Scripts.VRMode
     private GameObject laser;
     private Transform laserTransform;
     private RaycastHit laserHit;
-    private int excludeLayer = 65535;  // デフォルト値でLayer0～15がrayの反応対象
+    private int raycastLayerMask = 65535;  // デフォルト値でLayer0～15がrayの反応対象
     #region Public Field / Method
 
     public bool IsActive { get; private set; }
@@ -25,7 +25,7 @@ namespace Assets.Scripts.VRMode
 
       // Removes the layers in LayerStructure from the default mask, so this ray ignores them,
       // unlike ActionPointer.
-      excludeLayer = VRLayerController.RemoveLayer(excludeLayer, VRLayerController.LayerStructure);
+      raycastLayerMask = VRLayerController.RemoveLayer(raycastLayerMask, VRLayerController.LayerStructure);
     }
 
     // Use this for initialization
@@ -53,7 +53,7 @@ namespace Assets.Scripts.VRMode
       {
         // The ray is cast only while active. Otherwise laserHit keeps the last hit, and
         // HitTransform still returns it.
-        Physics.Raycast(trackedObj.gameObject.transform.position, transform.forward, out laserHit, 30f, excludeLayer);
+        Physics.Raycast(trackedObj.gameObject.transform.position, transform.forward, out laserHit, 30f, raycastLayerMask);
         ShowLaser(laserHit);
       }
     }

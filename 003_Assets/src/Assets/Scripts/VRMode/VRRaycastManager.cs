@@ -68,7 +68,7 @@ namespace Assets.Scripts.VRMode
 				if(Physics.Raycast(ray, out hit, rayDistance))
 				{
 					hitDistance = hit.distance;
-					hitObjectName = hit.collider.gameObject.name.ToString();
+					hitObjectName = hit.collider.gameObject.name;
 					actionProperty = hit.collider.gameObject.GetComponentInParent<ActionProperty>();
 					// Only a part whose ActionProperty has a non-null action list is highlighted.
 					// Anything else gets the default look.

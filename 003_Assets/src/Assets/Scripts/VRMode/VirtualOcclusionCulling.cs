@@ -28,7 +28,7 @@ namespace Assets.Scripts.VRMode
         /// <summary>
         /// Used as the raycast layer mask, so only layers 0 to 15 are hit.
         /// </summary>
-        private static readonly int ExcludeLayer = 65535;
+        private static readonly int RaycastLayerMask = 65535;
 
         private State state;
         private float currentRate;
@@ -72,7 +72,7 @@ namespace Assets.Scripts.VRMode
                         direction,
                         out hit,
                         30f,
-                        ExcludeLayer))
+                        RaycastLayerMask))
                     {
                         Core.StructData.Component component = new Core.StructData.Component();
                         if (Main.Instance.SceneData.GetComponentDataFromGameObject(

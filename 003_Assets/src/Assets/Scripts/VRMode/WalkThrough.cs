@@ -107,12 +107,12 @@ namespace Assets.Scripts.VRMode
 
         private void Walk(Vector2 move)
         {
-            // 0.017453292 converts degrees to radians. Only the camera's yaw is used, so looking
+            // Mathf.Deg2Rad converts degrees to radians. Only the camera's yaw is used, so looking
             // up or down does not change the ground direction.
             Vector3 direction = new Vector3(
-                Mathf.Sin(leadCamera.transform.eulerAngles.y * 0.017453292f), 
+                Mathf.Sin(leadCamera.transform.eulerAngles.y * Mathf.Deg2Rad), 
                 0f, 
-                Mathf.Cos(leadCamera.transform.eulerAngles.y * 0.017453292f));
+                Mathf.Cos(leadCamera.transform.eulerAngles.y * Mathf.Deg2Rad));
             // Full deflection moves 0.6 units per second. Negative y walks backward.
             transform.position += direction * move.y * Time.deltaTime * WalkSpeed;
             // Called every walking frame. Pacing of the sound is left to the sound manager.

@@ -48,8 +48,8 @@ namespace Assets.Scripts.Core.BaseMaterial
                 return CreateDefaultMaterial();
             }
 
-            var terial_name = res.ElementAt(0).material_name;
-            var mat = Resources.Load(json.root + "/" + terial_name) as Material;
+            var material_name = res.ElementAt(0).material_name;
+            var mat = Resources.Load(json.root + "/" + material_name) as Material;
             // Unity's bool test also catches a destroyed object, not just null.
             if(!mat){
                 return CreateDefaultMaterial();

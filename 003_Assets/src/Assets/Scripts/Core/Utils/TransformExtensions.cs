@@ -8,7 +8,7 @@ namespace Assets.Scripts.Core.Utils
         //------------------------------------------------------
         // Public: Function
         //------------------------------------------------------
-        public static void CopyTo(this Transform obj, Transform src)
+        public static void CopyFrom(this Transform obj, Transform src)
         {
             // Copies src's local values onto obj. This gives the same world pose only when both
             // share a parent.

@@ -12,9 +12,7 @@ namespace Assets.Scripts.Platform.Device
         {
             // Screen.dpi can be 0 when the platform does not report it; the division then gives
             // infinity, and the device counts as a Tablet.
-            var dpi = 0.0f;
-
-            dpi = Screen.dpi;
+            var dpi = Screen.dpi;
             var widthSize = Screen.width / dpi;
             var heightSize = Screen.height / dpi;
 
