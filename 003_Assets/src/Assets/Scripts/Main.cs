@@ -629,11 +629,11 @@ namespace Assets.Scripts {
 
       try
       {
+        // When app.json gives no object, the data is treated as version "1.0.0".
         appData = AccessData.FromJsonZipFile<JsonApp>(
             zipFilePath,
             JsonManager.InAppResourceFileName) ?? new JsonApp { data_version = "1.0.0" };
-        // When app.json gives no object, the data is treated as version "1.0.0".
-        var dataVersion = appData != null ? appData.data_version : "1.0.0";
+        var dataVersion = appData.data_version;
 
         DebugWindow.Logging.Debug("[App] product_version: "
             + appData.product_version);
