@@ -3,6 +3,7 @@ using System.IO;
 using Assets.Scripts;
 using Assets.Scripts.Core.UIComponent;
 using Assets.Scripts.Help;
+using Assets.Scripts.Platform.Network;
 using Assets.Scripts.Platform.Storage;
 using Assets.Scripts.Preference;
 using Assets.Scripts.QRCode;
@@ -84,6 +85,18 @@ namespace Viewer.Tests
         {
             world.Main.LoadSceneImmediate(prefs.DataSample3);
             AssertLoaded(prefs.DataSample3);
+        }
+
+        // The content client with no progress callback still hands the downloaded bytes on.
+        [Fact]
+        public void GetWithoutProgressCallback()
+        {
+            byte[] body = null;
+            var client = new WWWClient();
+            client.Open(null, b => body = b, (result, response) => { });
+            client.Get(server.BaseUrl + "data/" + prefs.DataSample1, null, int.MaxValue);
+            Assert.True(Edge.Wait(() => body != null));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, prefs.DataSample1)), body);
         }
 
         // The notice that a way in ends with; OK closes it. The reader that it leaves open (no download running) is closed by its

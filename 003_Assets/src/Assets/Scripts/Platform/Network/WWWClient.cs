@@ -32,6 +32,7 @@ namespace Assets.Scripts.Platform.Network
         private IDisposable jsonDisposable = null;
         private IDisposable headDisposable = null;
         private IDisposable contentDisposable = null;
+        private IDisposable progressDisposable = null;
 
         private OnPostRespReceived onPostRespReceived = null;
         private OnProgressing onProgressing = null;
@@ -142,10 +143,7 @@ namespace Assets.Scripts.Platform.Network
             Logging.Debug("Start GET Method.");
 
             AllDispose();
-            // This subscription is never disposed, so each Get adds another handler on the shared
-            // notifier. Because Close nulls onProgressing, progress reported after Close will
-            // throw.
-            progress.Subscribe((float prog) => { onProgressing(prog); });
+            progressDisposable = progress.Subscribe((float prog) => { onProgressing?.Invoke(prog); });
             Logging.Debug("GET Sequence : Start Get Download Data Size.");
 
             headDisposable = ObservableHttpRequest.GetSize(requestUrl)
@@ -201,8 +199,8 @@ namespace Assets.Scripts.Platform.Network
                                 {
                                     Logging.Debug("GET Sequence : Content Download completed.");
                                     // Reports 1.0 explicitly so listeners always see a finished
-                                    // value. This throws if Open was given no progress callback.
-                                    this.onProgressing(1.0f);
+                                    // value.
+                                    this.onProgressing?.Invoke(1.0f);
                                     this.onGetRespReceived?.Invoke(data);
                                 },
                                 (System.Exception exception) =>
@@ -275,10 +273,12 @@ namespace Assets.Scripts.Platform.Network
             jsonDisposable?.Dispose();
             headDisposable?.Dispose();
             contentDisposable?.Dispose();
+            progressDisposable?.Dispose();
 
             jsonDisposable = null;
             headDisposable = null;
             contentDisposable = null;
+            progressDisposable = null;
         }
 
         private static string GetURL(string json)
